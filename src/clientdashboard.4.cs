@@ -1,0 +1,411 @@
+using BLL;
+using System;
+using System.Data;
+using System.Linq;
+
+namespace clientdashboard
+{
+    public class clientdashboard : BllDisposable
+    {
+        public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon)
+        {
+            var selectstring = string.Empty;
+            string Tempscbranchfilterandstr, Tempscbranchfilterandstr2;
+            Int32 Tempscbranchfilterandi;
+            try
+            {
+                if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
+                {
+                    loLdcommon.gcErrormessage = "E6003 - Unable to open the connection to database ... please try again";
+                    return null;
+                }
+                if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
+                {
+                    loLdcommon.gcErrormessage = "E6114 - Error " + "Thick Mode - 32-Bit not supported. " + - 1 + "002223  " + "Please configure your IIS Server for 64-bit and not 32-bit (ensure that the IIS Application Pool can execute  as 64-bit apps) - this project is not able to execute as a 32-bit program! : " + string.Empty;
+                    if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+
+                Tempscbranchfilterandstr = "";
+                Tempscbranchfilterandstr2 = "";
+                Tempscbranchfilterandi = 0;
+                Tempscbranchfilterandstr = "";
+                if (loLdcommon.gcBranchid.Substring(0, 1) == "C")
+                {
+                    if (loLdcommon.gcBranchid != "CHO")
+                    {
+                        if (loLdcommon.gnSubho == 1)
+                        {
+                            Tempscbranchfilterandi = 0;
+                            if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
+                            {
+                                Tempscbranchfilterandstr = " And ( ";
+                                for (Tempscbranchfilterandi = 0; Tempscbranchfilterandi <= loLdcommon.gaSubbranchho.Length - 1; Tempscbranchfilterandi++)
+                                {
+                                    if (Math.Abs(tnAngleselection) == 1)
+                                    {
+                                        Tempscbranchfilterandstr = Tempscbranchfilterandstr + " scBranch1 =" + "'" + loLdcommon.gaSubbranchho[Tempscbranchfilterandi] + "'" + "  ";
+                                    }
+                                    else
+                                    {
+                                        Tempscbranchfilterandstr = Tempscbranchfilterandstr + " Branch1 =" + "'" + loLdcommon.gaSubbranchho[Tempscbranchfilterandi] + "'" + "  ";
+                                    }
+                                    if ((Tempscbranchfilterandi + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                    {
+                                        if (loLdcommon.gaSubbranchho[Tempscbranchfilterandi + 1].Trim() != string.Empty)
+                                        {
+                                            Tempscbranchfilterandstr = Tempscbranchfilterandstr + " or ";
+                                        }
+                                        else
+                                        {
+                                            Tempscbranchfilterandstr = Tempscbranchfilterandstr + " ) ";
+                                            break;
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                if (Math.Abs(tnAngleselection) == 1)
+                                {
+                                    Tempscbranchfilterandstr = " And ( scBranch1 in ";
+                                    Tempscbranchfilterandstr = Tempscbranchfilterandstr + " (Select scbranch1 from vBranchLimit where firmnumber = " + loLdcommon.gcFirmnumber + " and userid = " + loLdcommon.gcUserid + ")  ";
+                                    Tempscbranchfilterandstr += " ) ";
+                                }
+                                else
+                                {
+                                    Tempscbranchfilterandstr = " And ( Branch1 in ";
+                                    Tempscbranchfilterandstr = Tempscbranchfilterandstr + " (Select Branch1 from vBranchLimit where firmnumber = " + loLdcommon.gcFirmnumber + " and userid = " + loLdcommon.gcUserid + ")  ";
+                                    Tempscbranchfilterandstr += " ) ";
+                                }
+
+                            }
+                            if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
+                            {
+                                Tempscbranchfilterandi = 0;
+                                Tempscbranchfilterandstr2 += " And ( ";
+                                for (Tempscbranchfilterandi = 0; Tempscbranchfilterandi <= loLdcommon.gaSubbranchcode.Length - 1; Tempscbranchfilterandi++)
+                                {
+                                    if (loLdcommon.gnFamilyfilter == 1)
+                                    {
+                                        Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scWrappedfamilykey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                    }
+                                    else
+                                    {
+                                        if (loLdcommon.gnSubFamilyfilter == 1)
+                                        {
+                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scSubKey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                        }
+                                        else
+                                        {
+                                            if (loLdcommon.gnDealerfilter == 1)
+                                            {
+                                                Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scDealerKeyenningroup =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                            }
+                                            else
+                                            {
+                                                if (loLdcommon.gnCurDealerfilter == 1)
+                                                {
+                                                    Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scVarIntroducerkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                }
+                                                else
+                                                {
+                                                    if (loLdcommon.gnCrossdealerfilter == 1)
+                                                    {
+                                                        Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scDealerKeyenningroup =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  OR  scIntroducerkey  =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                    }
+                                                    else
+                                                    {
+                                                        if (loLdcommon.gnTeamleaderfilter == 1)
+                                                        {
+                                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scTeamleaderkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                        }
+                                                        else
+                                                        {
+                                                            if (loLdcommon.gnIntroducerfilter == 1)
+                                                            {
+                                                                Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scIntroducerkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                            }
+                                                            else
+                                                            {
+                                                                Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scRelationshipkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                    if ((Tempscbranchfilterandi + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    {
+                                        if (loLdcommon.gaSubbranchcode[Tempscbranchfilterandi + 1].Trim() != string.Empty)
+                                        {
+                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " or ";
+                                        }
+                                        else
+                                        {
+                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " ) ";
+                                            break;
+                                        }
+                                    }
+                                }
+
+                            }
+
+                        }
+                        else
+                        {
+                            if (Math.Abs(tnAngleselection) == 1)
+                            {
+                                Tempscbranchfilterandstr = Tempscbranchfilterandstr + " And ( scBranch1 =" + "'" + loLdcommon.gcBranchcode + "'" + " )";
+                            }
+                            else
+                            {
+                                Tempscbranchfilterandstr = Tempscbranchfilterandstr + " And ( Branch1 =" + "'" + loLdcommon.gcBranchcode + "'" + " )";
+                            }
+                        }
+                    }
+                }
+                switch (Math.Abs(tnAngleselection))
+                {
+                    case 1:
+                        selectstring = " Select ";
+                        selectstring += " scClientid,";
+                        selectstring += " scChtName,";
+                        selectstring += " scFamilyno,";
+                        selectstring += " scClienttypecode,   ";
+                        selectstring += " scChtoriginno,    ";
+                        selectstring += " scCht," + Environment.NewLine;
+                        selectstring += " scSort, " + Environment.NewLine;
+                        selectstring += " scName, " + Environment.NewLine;
+                        selectstring += " nugSt," + Environment.NewLine;
+                        selectstring += " dtePost, " + Environment.NewLine;
+                        selectstring += " scEmail,  " + Environment.NewLine;
+                        selectstring += " scBirthday,  " + Environment.NewLine;
+                        selectstring += " scLastappdate, " + Environment.NewLine;
+                        selectstring += " scDealerKeyenningroup, " + Environment.NewLine;
+                        selectstring += " scIntroducerkey,  " + Environment.NewLine;
+                        selectstring += " scSplintco,  " + Environment.NewLine;
+                        selectstring += " scSubKey,  " + Environment.NewLine;
+                        selectstring += " scCntNo,  " + Environment.NewLine;
+                        selectstring += " scCmobile, " + Environment.NewLine;
+                        selectstring += " scCHomePhone, " + Environment.NewLine;
+                        selectstring += " scCBusPhne,  " + Environment.NewLine;
+                        selectstring += " scResidentialaddress8, " + Environment.NewLine;
+                        selectstring += " scBusinessaddress8, " + Environment.NewLine;
+                        selectstring += " scCIntroducerName, " + Environment.NewLine;
+                        selectstring += " scCDealerName, " + Environment.NewLine;
+                        selectstring += " scSubName, " + Environment.NewLine;
+                        selectstring += " scCRltnshp,  " + Environment.NewLine;
+                        selectstring += " scCRltnshpDesc, " + Environment.NewLine;
+                        //Relationship
+
+                        selectstring += " scWrappedfamilykey, " + Environment.NewLine;
+                        selectstring += " scSurname, " + Environment.NewLine;
+                        selectstring += " scFirstname, " + Environment.NewLine;
+                        selectstring += " scSecondname, " + Environment.NewLine;
+                        selectstring += " scLastappstsowner,  " + Environment.NewLine;
+                        selectstring += " scJointappstsowner,  " + Environment.NewLine;
+                        selectstring += " scVarIntroducerkey, " + Environment.NewLine;
+                        selectstring += " Branch1 " + Environment.NewLine;
+
+                        if (loLdcommon.gnAccessControl == 1)
+                        {
+                            selectstring += " , " + Environment.NewLine;
+                            selectstring += " iif(exists(select 1 from VVVNaughtyCust where firmnumber = " + loLdcommon.gcFirmnumber + Environment.NewLine;
+                            selectstring += " and dldate = getdate() " + Environment.NewLine;
+                            selectstring += " and userid = " + loLdcommon.gcUserid + "),0,1) as banaccess" + Environment.NewLine;
+                        }
+
+                        selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
+                        selectstring += Environment.NewLine;
+                        selectstring = selectstring + tcMainstring + tcSubstring + Tempscbranchfilterandstr + Tempscbranchfilterandstr2;
+                        selectstring += " Union" + Environment.NewLine;
+
+                        selectstring = selectstring + " Select ";
+                        selectstring += " scClientid,";
+                        selectstring += " scChtName,";
+                        selectstring += " scFamilyno,";
+                        selectstring += " scClienttypecode,   ";
+                        selectstring += " scChtoriginno,    ";
+                        selectstring += " scCht," + Environment.NewLine;
+
+                        selectstring += " scSort, " + Environment.NewLine;
+                        selectstring += " scName, " + Environment.NewLine;
+                        selectstring += " nugSt," + Environment.NewLine;
+                        selectstring += " dtePost, " + Environment.NewLine;
+                        selectstring += " scEmail,  " + Environment.NewLine;
+                        selectstring += " scBirthday,  " + Environment.NewLine;
+                        selectstring += " scLastappdate, " + Environment.NewLine;
+                        selectstring += " scDealerKeyenningroup, " + Environment.NewLine;
+                        selectstring += " scIntroducerkey,  " + Environment.NewLine;
+                        selectstring += " scSplintco,  " + Environment.NewLine;
+                        selectstring += " scSubKey,  " + Environment.NewLine;
+                        selectstring += " scCntNo,  " + Environment.NewLine;
+                        selectstring += " scCmobile, " + Environment.NewLine;
+                        selectstring += " scCHomePhone, " + Environment.NewLine;
+                        selectstring += " scCBusPhne,  " + Environment.NewLine;
+                        selectstring += " scResidentialaddress8, " + Environment.NewLine;
+                        selectstring += " scBusinessaddress8, " + Environment.NewLine;
+                        selectstring += " scCIntroducerName, " + Environment.NewLine;
+                        selectstring += " scCDealerName, " + Environment.NewLine;
+                        selectstring += " scSubName, " + Environment.NewLine;
+                        selectstring += " scCRltnshp,  " + Environment.NewLine;
+                        selectstring += " scCRltnshpDesc, " + Environment.NewLine;
+
+                        //Relationship
+                        selectstring += " scWrappedfamilykey, " + Environment.NewLine;
+                        selectstring += " scSurname, " + Environment.NewLine;
+                        selectstring += " scFirstname, " + Environment.NewLine;
+                        selectstring += " scSecondname, " + Environment.NewLine;
+                        selectstring += " scLastappstsowner,  " + Environment.NewLine;
+                        selectstring += " scJointappstsowner,  " + Environment.NewLine;
+                        selectstring += " scVarIntroducerkey, " + Environment.NewLine;
+                        selectstring += " Branch1 " + Environment.NewLine;
+
+                        if (loLdcommon.gnAccessControl == 1)
+                        {
+                            selectstring += " , " + Environment.NewLine;
+                            selectstring += " iif(exists(select 1 from VVVNaughtyCust where firmnumber = " + loLdcommon.gcFirmnumber + Environment.NewLine;
+                            selectstring += " and dldate = getdate() " + Environment.NewLine;
+                            selectstring += " and userid = " + loLdcommon.gcUserid + "),0,1) as banaccess" + Environment.NewLine;
+                        }
+
+                        selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
+                        selectstring += Environment.NewLine;
+                        selectstring = selectstring + tcMainstring + tcSubstring + Tempscbranchfilterandstr.Replace(" scWrappedfamilykey", " scWrappedfamilykey") + Tempscbranchfilterandstr2;
+                        selectstring += Environment.NewLine;
+                        if (tcOrdercriteria == "1")
+                        {
+                            selectstring += " Order by Convert(VarChar(1), scSort,1)||' '||rtrim(scName)||' '||Convert(VarChar(1), scSecondsort,1)||' '||rtrim(scSecondname) ";
+                        }
+                        else
+                        {
+                            if (tcOrdercriteria == "2")
+                            {
+                                selectstring += " Order by dtePost desc,Convert(VarChar(1), scSort,1)||' '||rtrim(scName)||' '||Convert(VarChar(1), scSecondsort,1)||' '||rtrim(scSecondname) ";
+                            }
+                            else
+                            {
+                                selectstring += " Order by scChtName ";
+                            }
+                        }
+                        break;
+                    case 2:
+                        selectstring = " Select ";
+                        selectstring += " scClientid,";
+                        selectstring += " scChtName,";
+                        selectstring += " scFamilyno,";
+                        selectstring += " scClienttypecode,   ";
+                        selectstring += " scChtoriginno,    ";
+                        selectstring += " scCht," + Environment.NewLine;
+                        selectstring += " scSort, " + Environment.NewLine;
+                        selectstring += " scName, " + Environment.NewLine;
+                        selectstring += " nugSt," + Environment.NewLine;
+                        selectstring += " dtePost, " + Environment.NewLine;
+                        selectstring += " scEmail,  " + Environment.NewLine;
+                        selectstring += " scBirthday,  " + Environment.NewLine;
+                        selectstring += " scLastappdate, " + Environment.NewLine;
+                        selectstring += " scDealerKeyenningroup, " + Environment.NewLine;
+                        selectstring += " scIntroducerkey,  " + Environment.NewLine;
+                        selectstring += " scSplintco,  " + Environment.NewLine;
+                        selectstring += " scSubKey,  " + Environment.NewLine;
+                        selectstring += " scCntNo,  " + Environment.NewLine;
+                        selectstring += " scCmobile, " + Environment.NewLine;
+                        selectstring += " scCHomePhone, " + Environment.NewLine;
+                        selectstring += " scCBusPhne,  " + Environment.NewLine;
+                        selectstring += " scResidentialaddress8, " + Environment.NewLine;
+                        selectstring += " scBusinessaddress8, " + Environment.NewLine;
+                        selectstring += " scCIntroducerName, " + Environment.NewLine;
+                        selectstring += " scCDealerName, " + Environment.NewLine;
+                        selectstring += " scSubName, " + Environment.NewLine;
+                        selectstring += " scCRltnshp,  " + Environment.NewLine;
+                        selectstring += " scCRltnshpDesc,  " + Environment.NewLine;
+
+                        //Relationship
+                        selectstring += " scWrappedfamilykey, " + Environment.NewLine;
+                        selectstring += " scSurname, " + Environment.NewLine;
+                        selectstring += " scFirstname, " + Environment.NewLine;
+                        selectstring += " scSecondname, " + Environment.NewLine;
+                        selectstring += " scLastappstsowner,  " + Environment.NewLine;
+                        selectstring += " scJointappstsowner,  " + Environment.NewLine;
+                        selectstring += " scVarIntroducerkey, " + Environment.NewLine;
+                        selectstring += " Branch1 " + Environment.NewLine;
+
+                        if (loLdcommon.gnAccessControl == 1)
+                        {
+                            selectstring += " , " + Environment.NewLine;
+                            selectstring += " iif(exists(select 1 from VVVNaughtyCust where firmnumber = " + loLdcommon.gcFirmnumber + Environment.NewLine;
+                            selectstring += " and dldate = getdate() " + Environment.NewLine;
+                            selectstring += " and userid = " + loLdcommon.gcUserid + "),0,1) as banaccess" + Environment.NewLine;
+                        }
+
+                        selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
+                        selectstring += Environment.NewLine;
+                        selectstring = selectstring + tcMainstring + tcSubstring + Tempscbranchfilterandstr + Tempscbranchfilterandstr2;
+                        selectstring += Environment.NewLine;
+
+                        if (tcOrdercriteria == "1")
+                        {
+                            selectstring += " Order by Convert(VarChar(1), scSort,1)||' '||rtrim(scName)||' '||Convert(VarChar(1), scSecondsort,1)||' '||rtrim(scSecondname) ";
+                        }
+                        else
+                        {
+                            if (tcOrdercriteria == "2")
+                            {
+                                selectstring += " Order by dtePost desc,Convert(VarChar(1), scSort,1)||' '||rtrim(scName)||' '||Convert(VarChar(1), scSecondsort,1)||' '||rtrim(scSecondname) ";
+                            }
+                            else
+                            {
+                                selectstring += " Order by scChtName ";
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(selectstring, loLdcommon.gcConn);
+
+                var loclienttable = new System.Data.DataTable();
+                var count = loLdcommon.moDataadapter.Fill(loclienttable);
+
+                if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                selectstring = null;
+                loLdcommon.gcErrormessage = "Total rows @ Client Listing : " + loclienttable.Rows.Count;
+                return loclienttable;
+            }
+            catch (Exception ex)
+            {
+                int linenumber = 0;
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "Line: (.*)"))
+                {
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "Line: (.*)").Index > 0)
+                    {
+                        linenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Line: ", 0) + 6));
+                    }
+                }
+                loLdcommon.gcErrormessage = "E6109 - " + ex.Message + Environment.NewLine + " In Method = " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + linenumber.ToString(); ;
+                if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                loLdcommon.WriteToErrorLog("" + System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, selectstring);
+                return null;
+            }
+
+            finally
+            {
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn?.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+    }
+}
