@@ -20,7 +20,7 @@ namespace clientdashboard {
 	/// Holds the dashboard loading logic; its only member is the method below, which keeps no
 	/// instance state and takes all its shared state from the ldclasslibrary argument.
 	/// </summary>
-	public class clientdashboard : BLL.BllDisposable {
+	public partial class clientdashboard : BLL.BllDisposable {
 
 		/// <summary>
 		/// Returns the filled DataSet on success, or null with loLdcommon.gcErrormessage set on any

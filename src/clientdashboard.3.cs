@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace clientdashboard
 {
-  public class clientdashboard : BllDisposable
+  public partial class clientdashboard : BllDisposable
   {
 
     public DataSet Ledgerbreakup(string tcBackend, string tcClientfilter, DateTime tdStartdate, DateTime tdEnddate, ldclasslibrary loLdcommon,string tcFirmFilter)

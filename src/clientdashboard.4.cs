@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace clientdashboard
 {
-    public class clientdashboard : BllDisposable
+    public partial class clientdashboard : BllDisposable
     {
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon)
         {

@@ -8,7 +8,7 @@ using Ldcommon;
 
 namespace clientdashboard
 {
-    public class clientdashboard : BllDisposable
+    public partial class clientdashboard : BllDisposable
     {
         public DataTable Qtrlysettle(string tcBackend, string tcClientfilter, ldclasslibrary loLdcommon)
         {

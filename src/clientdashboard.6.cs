@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace clientdashboard
 {
-    public class clientdashboard : BLL.BllDisposable
+    public partial class clientdashboard : BLL.BllDisposable
     {
         public DataTable getSmsregister(DateTime tdStartdate, DateTime tdEnddate,
               Ldcommon.ldclasslibrary loLdcommon, string tcClientfilter)

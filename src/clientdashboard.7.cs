@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace clientdashboard
 {
-        public class clientdashboard : BLL.BllDisposable
+        public partial class clientdashboard : BLL.BllDisposable
         {
                 //MISC INCOME SUMMARY-----------------------------------------------------------------
                 /****************************************************************************************************/

@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
  
 namespace clientdashboard  //  Dll nameclientdashboard
 {
-	public class clientdashboard : BLL.BllDisposable
+	public partial class clientdashboard : BLL.BllDisposable
 	{
 	  
         public System.Data.DataTable getInternetTradingvolume(int tnEntiredates, System.DateTime tdStartdate

@@ -25,7 +25,7 @@ namespace clientdashboard
     //████████████████████████████████████████████████████
     // DashBoard
     //████████████████████████████████████████████████████
-    public class clientdashboard : BllDisposable
+    public partial class clientdashboard : BllDisposable
     {
         public System.Data.DataTable Nbfcctrl(int tnClearbalance, int tnClearstocks, string tcFirmFilter, System.DateTime tdPoadate, int tnAngleselection, System.DateTime tdFinancedate, System.DateTime tdMarketdate, Ldcommon.ldclasslibrary loLdcommon, int tnTransfermodeclearance, string tcClientcode)
         {

@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace clientdashboard
 {
-	public class clientdashboard : BLL.BllDisposable
+	public partial class clientdashboard : BLL.BllDisposable
 	{
 
 //Function used for Dashboard page Income Analysis Differential
