@@ -206,7 +206,7 @@ lcSqlstatement += "       CcmClientmaster.Nevasno as Nevasno, ";
 lcSqlstatement += "       CcmClientmaster.Mleadblob as Mleadblob, ";
 lcSqlstatement += "       CcmClientmaster.Vapartyname as Vapartyname, ";
 lcSqlstatement += "       CcmClientmaster.Datapassword as Datapassword, ";
-lcSqlstatement += "       CcmClientmaster.CRmkprnNew as Datapassword ";
+lcSqlstatement += "       CcmClientmaster.CRmkprnNew as CRmkprnNew ";
 lcSqlstatement += "  from ccmclientmaster ";
 // Rows marked with any value other than 'Y', including null, are excluded by this equality test.
 lcSqlstatement += " where CcmClientmaster.lvalid = 'Y' ";

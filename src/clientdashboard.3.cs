@@ -2,6 +2,7 @@ using BLL;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using Oracle.ManagedDataAccess.Client;
 using Ldcommon;
 using System.Reflection;
@@ -71,6 +72,8 @@ namespace clientdashboard
                                         else
                                         {lcCondition = lcCondition + ")";break;}
                                     }
+                                    else
+                                    {lcCondition = lcCondition + ")";}
                                 }
                             }
                             else
@@ -146,10 +149,10 @@ namespace clientdashboard
                 lcSelectSql = "select clientmaster.CM_CD AS LedgerCode ";
                 lcSelectSql = lcSelectSql + lcCommonSql;
                 lcSelectSql = lcSelectSql + lcTranwhereClause;
-                lcSelectSql = lcSelectSql + " and clientmaster.CM_CD >= :clientfilter";
+                lcSelectSql = lcSelectSql + " and clientmaster.CM_CD = :clientfilter";
                 lcSelectSql = lcSelectSql + " and apptran.FINYEAR = " + loLdcommon.gnFinancialyear.ToString();
-                lcSelectSql = lcSelectSql + " and apptran.DOC_DATE between to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "','dd/mm/yyyy') ";
-                lcSelectSql = lcSelectSql + " and to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "','dd/mm/yyyy') " + lcCondition;
+                lcSelectSql = lcSelectSql + " and apptran.DOC_DATE between to_date('" + tdStartdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','dd/mm/yyyy') ";
+                lcSelectSql = lcSelectSql + " and to_date('" + tdEnddate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','dd/mm/yyyy') " + lcCondition;
                 lcSelectSql = lcSelectSql + " and nvl(apptran.REVERSAL_FLAG,'N') != 'Y' ";
                 lcSelectSql = lcSelectSql + " and apptran.DOC_TYPE != 'OB' ";
                 lcSelectSql = lcSelectSql + " and clientmaster.CM_OUT_DATE is null ";
@@ -169,11 +172,11 @@ namespace clientdashboard
                 lcSelectSql = lcSelectSql + " and apptran.ITEM_CD is not null ";
                 lcSelectSql = lcSelectSql + " and apptran.DOC_TYPE = 'OB' " + lcItranwhereClause;
                 lcSelectSql = lcSelectSql + " and apptran.QUANTITY != 0 ";
-                lcSelectSql = lcSelectSql + " and clientmaster.CM_CD >= :clientfilter";
+                lcSelectSql = lcSelectSql + " and clientmaster.CM_CD = :clientfilter";
                 lcSelectSql = lcSelectSql + " " + lcTranwhereClause;
                 lcSelectSql = lcSelectSql + " and apptran.FINYEAR = " + loLdcommon.gnFinancialyear.ToString();
-                lcSelectSql = lcSelectSql + " and apptran.DOC_DATE between to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "','dd/mm/yyyy') ";
-                lcSelectSql = lcSelectSql + " and to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "','dd/mm/yyyy') " + lcCondition;
+                lcSelectSql = lcSelectSql + " and apptran.DOC_DATE between to_date('" + tdStartdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','dd/mm/yyyy') ";
+                lcSelectSql = lcSelectSql + " and to_date('" + tdEnddate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','dd/mm/yyyy') " + lcCondition;
                 lcSelectSql = lcSelectSql + " and nvl(apptran.REVERSAL_FLAG,'N') != 'Y' ";
                 lcSelectSql = lcSelectSql + " and apptran.BAL_QTY is not null ";
                 lcSelectSql = lcSelectSql + " and clientmaster.CM_OUT_DATE is null ";
@@ -184,16 +187,18 @@ namespace clientdashboard
                 lcSelectSql = lcSelectSql + " and apptran.ITEM_CD is not null ";
                 lcSelectSql = lcSelectSql + " and apptran.DOC_TYPE != 'OB' " + lcItranwhereClause;
                 lcSelectSql = lcSelectSql + " and apptran.BAL_QTY != 0 ";
-                lcSelectSql = lcSelectSql + " and clientmaster.CM_CD >= :clientfilter";
+                lcSelectSql = lcSelectSql + " and clientmaster.CM_CD = :clientfilter";
                 lcSelectSql = lcSelectSql + " " + lcTranwhereClause;
                 lcSelectSql = lcSelectSql + " and apptran.FINYEAR = " + loLdcommon.gnFinancialyear.ToString();
-                lcSelectSql = lcSelectSql + " and apptran.DOC_DATE between to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "','dd/mm/yyyy') ";
-                lcSelectSql = lcSelectSql + " and to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "','dd/mm/yyyy') " + lcCondition;
+                lcSelectSql = lcSelectSql + " and apptran.DOC_DATE between to_date('" + tdStartdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','dd/mm/yyyy') ";
+                lcSelectSql = lcSelectSql + " and to_date('" + tdEnddate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + "','dd/mm/yyyy') " + lcCondition;
                 lcSelectSql = lcSelectSql + " and nvl(apptran.REVERSAL_FLAG,'N') != 'Y' ";
                 lcSelectSql = lcSelectSql + " and apptran.BAL_QTY is not null ";
                 lcSelectSql = lcSelectSql + " and clientmaster.CM_OUT_DATE is null ";
                 lcSelectSql = lcSelectSql + " and apptran.DOC_STAGEID is not null ";
 
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = CreateAdapter(lcSelectSql, loLdcommon, loBindvalues);
                 DataTable loDatatable1 = new DataTable();
                                
@@ -215,7 +220,7 @@ namespace clientdashboard
             {
                 String lcSourceLineno = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace, "line"))
-                { if (Regex.Match(ex.StackTrace, "line").Index > 0) { lcSourceLineno = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6)); } }
+                { if (Regex.Match(ex.StackTrace, "line").Index > 0) { lcSourceLineno = Regex.Match(ex.StackTrace, @"line (\d+)").Groups[1].Value; } }
 
                 loLdcommon.gcErrormessage = "Failed with Error: " + ex.Message +
                   Environment.NewLine + "msug23Mfkf32As23gH6MfgvMMfg==" + MethodBase.GetCurrentMethod().Name + "msug2S5vnP1rf/Au7xM2" + lcSourceLineno;
@@ -234,6 +239,7 @@ namespace clientdashboard
             {
                 if (loLdcommon.moDataadapter != null)
                 {
+                    loLdcommon.moDataadapter.SelectCommand?.Dispose();
                     loLdcommon.moDataadapter.Dispose();
                 }
                 loLdcommon.moDataadapter = null;

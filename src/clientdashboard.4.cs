@@ -65,6 +65,10 @@ namespace clientdashboard
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        Tempscbranchfilterandstr = Tempscbranchfilterandstr + " ) ";
+                                    }
                                 }
                             }
                             else
@@ -151,6 +155,10 @@ namespace clientdashboard
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " ) ";
+                                    }
                                 }
 
                             }
@@ -180,6 +188,7 @@ namespace clientdashboard
                         selectstring += " scChtoriginno,    ";
                         selectstring += " scCht," + Environment.NewLine;
                         selectstring += " scSort, " + Environment.NewLine;
+                        selectstring += " scSecondsort, " + Environment.NewLine;
                         selectstring += " scName, " + Environment.NewLine;
                         selectstring += " nugSt," + Environment.NewLine;
                         selectstring += " dtePost, " + Environment.NewLine;
@@ -234,6 +243,7 @@ namespace clientdashboard
                         selectstring += " scCht," + Environment.NewLine;
 
                         selectstring += " scSort, " + Environment.NewLine;
+                        selectstring += " scSecondsort, " + Environment.NewLine;
                         selectstring += " scName, " + Environment.NewLine;
                         selectstring += " nugSt," + Environment.NewLine;
                         selectstring += " dtePost, " + Environment.NewLine;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
@@ -142,6 +143,9 @@ namespace clientdashboard
                     }
                 }
 
+                List<OracleParameter> laClientparams = new List<OracleParameter>();
+                string lcClientlist = BuildEmailregisterInList(tcClientfilter, "clientval", laClientparams);
+
                 lcSqlstring = string.Empty;
                 lcSqlstring += "SELECT * FROM ";
                 lcSqlstring += "((SELECT TRIM(p.MATURITYCODE) CASENO,p.DOCUMENTDATE DOCDATE,p.ACCOUNTID,a.NAME_OF_THE_BENEFICIARY CLIENT,f.POLICYTYPE,";
@@ -157,7 +161,7 @@ namespace clientdashboard
                 lcSqlstring += "AND p.branch_code = b.branch_code ";
                 lcSqlstring += "AND p.introducercode = c.code (+)";
                 lcSqlstring += "AND a.POLICYTYPEID = f.POLICYTYPEID ";
-                lcSqlstring += "" + " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + tcClientfilter + ")";
+                lcSqlstring += "" + " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + lcClientlist + ")";
                 lcSqlstring += "AND P.ACCOUNTINGDATE IS NOT NULL ";
                 lcSqlstring += "AND P.TAKENCASE <> 'NONE' ";
                 lcSqlstring += ")";
@@ -175,12 +179,14 @@ namespace clientdashboard
                 lcSqlstring += "AND p.branch_code = b.branch_code ";
                 lcSqlstring += "AND p.introducercode = c.code (+)";
                 lcSqlstring += "AND a.POLICYTYPEID = f.POLICYTYPEID ";
-                lcSqlstring += "" + " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + tcClientfilter + ")";
+                lcSqlstring += "" + " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + lcClientlist + ")";
                 lcSqlstring += "AND P.ACCOUNTINGDATE IS NOT NULL ";
                 lcSqlstring += "AND p.TAKENCASE <> 'NONE' ";
                 lcSqlstring += ")";
                 lcSqlstring += ")";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(laClientparams.ToArray());
                 DataTable loData = new DataTable();
                 loLdcommon.moDataadapter.Fill(loData);
 
@@ -200,7 +206,7 @@ namespace clientdashboard
                 {
                     if (System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        lcMsg1 = Convert.ToString(lo_Err.StackTrace.Substring((lo_Err.StackTrace.IndexOf("line", 0) + 6)));
+                        lcMsg1 = System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Groups[1].Value;
                     }
                 }
                 loLdcommon.gcErrormessage = "Module:" + lo_Err.Message + System.Environment.NewLine + "Procedure Name : " + MethodBase.GetCurrentMethod().Name + " at line no " + lcMsg1;
@@ -213,7 +219,7 @@ namespace clientdashboard
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

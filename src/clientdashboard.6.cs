@@ -75,22 +75,22 @@ namespace clientdashboard
                                 lnI = 0;
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
-                                    lcBranchhosql = lcBranchhosql + " :branchho" + lnI + ",";
+                                    lcBranchhosql = lcBranchhosql + " :branchho" + lnI;
                                     laParameters.Add(new OracleParameter("branchho" + lnI, loLdcommon.gaSubbranchho[lnI]));
 
                                     if ((lnI + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                         {
-                                            lcBranchhosql += " ";
+                                            lcBranchhosql += ",";
                                         }
                                         else
                                         {
-                                            lcBranchhosql += "  null  ";
                                             break;
                                         }
                                     }
                                 }
+                                lcBranchhosql += ")";
 
                                 //links
                                 if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) ||
@@ -99,42 +99,42 @@ namespace clientdashboard
                                     (loLdcommon.gnCurDealerfilter == 1) || (loLdcommon.gnCrossdealerfilter == 1))
                                 {
                                     lnI = 0;
-                                    lcBranchholinksql += "   and ";
+                                    lcBranchholinksql += "   and (";
                                     lnI = 0;
 
                                     for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.note = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.note = :subbranch" + lnI;
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.noteext = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.noteext = :subbranch" + lnI;
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.agentcode = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.agentcode = :subbranch" + lnI;
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.curagentcode = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.curagentcode = :subbranch" + lnI;
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.agentcode = :subbranch" + lnI + " and xpolicylink.curagentcode <> :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.agentcode = :subbranch" + lnI + " and xpolicylink.curagentcode <> :subbranch" + lnI;
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.teamleadercode = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.teamleadercode = :subbranch" + lnI;
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.introducercode = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.introducercode = :subbranch" + lnI;
                                         }
                                         else
                                         {
-                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.relationshipmgrcode = :subbranch" + lnI + ",";
+                                            lcBranchholinksql = lcBranchholinksql + " xpolicylink.relationshipmgrcode = :subbranch" + lnI;
                                         }
                                         laParameters.Add(new OracleParameter("subbranch" + lnI, loLdcommon.gaSubbranchcode[lnI]));
 
@@ -142,15 +142,15 @@ namespace clientdashboard
                                         {
                                             if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                             {
-                                                lcBranchholinksql += " ";
+                                                lcBranchholinksql += " or ";
                                             }
                                             else
                                             {
-                                                lcBranchholinksql += "  null  ";
                                                 break;
                                             }
                                         }
                                     }
+                                    lcBranchholinksql += ")";
 
 
                                 }
@@ -159,7 +159,7 @@ namespace clientdashboard
                             }
                             else //no direct access to branch thru vn_branchho
                             {
-                                lcBranchhosql = "   and (";
+                                lcBranchhosql = "   and xclient.branch in (select xowner.branch from xowner where ";
                                 lcBranchhosql = lcBranchhosql + "xowner.firmnumber=:firmnumber" + " and xowner.useraccess=1 and xowner.owner=:userid" + " ";
                                 laParameters.Add(new OracleParameter("userid", loLdcommon.gcUserid));
                                 lcBranchhosql += ")  ";

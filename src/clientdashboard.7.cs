@@ -99,7 +99,7 @@ namespace clientdashboard
                                                                 for (ln = 0; ln <= loLdcommon.gaSubbranchho.Length - 1; ln++)
                                                                 {
                                                                         //Concatenate all subover subbranch codes in filter
-                                                                        lcSubFilter += "INITCONNECT.C_AGENT.SUBOFSUBBRANCHHO = :pSubho" + ln;
+                                                                        lcSubFilter += "f.SUBOFSUBBRANCHHO = :pSubho" + ln;
                                                                         loParameters.Add(new OracleParameter("pSubho" + ln, loLdcommon.gaSubbranchho[ln]));
 
                                                                         //If last value which is usually ""
@@ -122,6 +122,7 @@ namespace clientdashboard
                                                                                 }
                                                                         }
                                                                 }
+                                                                lcSubFilter += ")";
 
                                                                 //IF IS A FAMILY REPORT
                                                                 //OR IF IS A DEALER REPORT 
@@ -152,45 +153,45 @@ namespace clientdashboard
                                                                                 //IF FAMILY wise FILTER 
                                                                                 if (loLdcommon.gnFamilyfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "subofsupervisorofdealer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.subofsupervisorofdealer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
                                                                                 //ELSE IF SUBFAMILY wise FILTER 
                                                                                 else if (loLdcommon.gnSubFamilyfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "subofdealer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.subofdealer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
                                                                                 //ELSE IF DEALER wise FILTER 
                                                                                 else if (loLdcommon.gnDealerfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "dealerrebatecode = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.dealerrebatecode = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
 
                                                                                 //CURR DEALER --> NEW
                                                                                 else if (loLdcommon.gnCurDealerfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "currdealerrebatecode = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.currdealerrebatecode = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
 
                                                                                 //CROSS DEALER --> NEW
                                                                                 else if (loLdcommon.gnCrossdealerfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "dealerrebatecode = '" + loLdcommon.gaSubbranchcode[ln] + "or upper(DIBOOTCAMP) = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.dealerrebatecode = '" + loLdcommon.gaSubbranchcode[ln] + "' or upper(f.DIBOOTCAMP) = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
 
                                                                                 //ELSE IF TEAM LEADER wise FILTER 
                                                                                 else if (loLdcommon.gnTeamleaderfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "subofteamleader = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.subofteamleader = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
                                                                                 //ELSE IF INTRO wise FILTER 
                                                                                 else if (loLdcommon.gnIntroducerfilter == 1)
                                                                                 {
-                                                                                        lcRebateFilter += "subofintroducer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.subofintroducer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
                                                                                 //ELSE IF CAWANGAN (CL) wise FILTER (RELATIONSHIP)
                                                                                 else
                                                                                 {
-                                                                                        lcRebateFilter += "subcawangan = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                                                                        lcRebateFilter += "f.subcawangan = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                                                                 }
 
                                                                                 if (ln + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
@@ -206,6 +207,7 @@ namespace clientdashboard
                                                                                         }
                                                                                 }
                                                                         }
+                                                                        lcRebateFilter += ")";
                                                                 }
                                                         }
                                                         else
@@ -231,7 +233,7 @@ namespace clientdashboard
                                                 {
                                                         //You are individual branch user
                                                         //You cant see other subbranch HO subbranch users code trx !!!
-                                                        lcSubFilter = " AND (INITCONNECT.C_AGENT.SUBOFSUBBRANCH = :pBranchcode";
+                                                        lcSubFilter = " AND (f.SUBOFSUBBRANCH = :pBranchcode)";
                                                         loParameters.Add(new OracleParameter("pBranchcode", loLdcommon.gcBranchcode));
                                                 }
                                         }
@@ -241,11 +243,11 @@ namespace clientdashboard
                                 //USING FIRMNO USER CAN SELECT MORE THAN ONE FIRM TO SEE ... 
                                 if (string.IsNullOrEmpty(tcFirmFilter) == false)
                                 {
-                                        lcFirmNoFilter = lcFirmNoFilter + " AND (FIRMNO in " + BuildFirmNoList(tcFirmFilter, loParameters) + ")";
+                                        lcFirmNoFilter = lcFirmNoFilter + " AND (rc.FIRMNO in " + BuildFirmNoList(tcFirmFilter, loParameters) + ")";
                                 }
                                 else
                                 {
-                                        lcFirmNoFilter = lcFirmNoFilter + " AND FIRMNO=:pFirmno";
+                                        lcFirmNoFilter = lcFirmNoFilter + " AND rc.FIRMNO=:pFirmno";
                                         loParameters.Add(new OracleParameter("pFirmno", loLdcommon.gcFirmnumber));
                                 }
 
@@ -279,11 +281,13 @@ namespace clientdashboard
                                 lcSqlstatement = lcSqlstatement + " AND rc.clientcode = :pClientfilter";
                                 loParameters.Add(new OracleParameter("pClientfilter", tcClientfilter));
                                 lcSqlstatement = lcSqlstatement + " AND trunc(rc.startdate) Between To_date('" + tdStartdate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')";
-                                lcSqlstatement = lcSqlstatement + " And To_date('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')" + lcSubFilter;
+                                lcSqlstatement = lcSqlstatement + " And To_date('" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY')" + lcSubFilter + lcRebateFilter;
                                 lcSqlstatement += " AND(trxtype='034' or trxtype='004' or trxtype='054' or trxtype='044' or trxtype='124' or TRXTYPE='024' ) ";
-                                lcSqlstatement = lcSqlstatement + "AND rt.yearno in (" + loLdcommon.gnFinancialyear.ToString() + " ";
+                                lcSqlstatement = lcSqlstatement + "AND rc.yearno in (" + loLdcommon.gnFinancialyear.ToString() + " ";
                                 lcSqlstatement = lcSqlstatement + "," + loLdcommon.gnFinancialyear.ToString() + " ";
 
+                                //The archive branch takes the same conditions; the parenthesis after them ends its year list
+                                string lcWhereclause = lcSqlstatement.Substring(lcSqlstatement.IndexOf(" WHERE "));
                                 lcSqlstatement += ") Union All ";
                                 lcSqlstatement += " SELECT rc.ClientTrxno, rC.STARTDATE, rC.EndDate, rC.NBRANCHMining, rc.cIbSeqNo From cmr1cekcmb_rep rc ";
                                 lcSqlstatement += " Left Join initconnect.c_payor rp on rc.firmno = rp.firmno and rc.clientcode = rp.ClientCode ";
@@ -300,6 +304,7 @@ namespace clientdashboard
                                 lcSqlstatement += " Left join initconnect.c_agent ds2 on rp.firmno = ds2.firmno and rp.clientcode = ds2.agtcode ";
                                 lcSqlstatement += " Left Join initconnect.c_agent ds3 on rp.firmno = ds3.firmno and ds2.subofdealer = ds3.agtcode ";
 
+                                lcSqlstatement += lcWhereclause;
                                 lcSqlstatement += " )";
 
                                 //Create instance of oracledataadpater using sql string and global db connection object 
@@ -362,7 +367,8 @@ namespace clientdashboard
 
                         finally
                         {
-                                //Dispose data adapter and connection
+                                //Dispose data adapter, its command and connection
+                                loLdcommon.moDataadapter?.SelectCommand?.Dispose();
                                 loLdcommon.moDataadapter?.Dispose();
                                 loLdcommon.moDataadapter = null;
                                 loLdcommon.gcConn.Dispose();

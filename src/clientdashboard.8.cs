@@ -458,7 +458,7 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace, ResourcesMsg.MessageResource.lineno).Index) > 0)
                     {
-                        lnErrorno = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourcesMsg.MessageResource.LINE1, 0) + 6));
+                        lnErrorno = System.Convert.ToInt32(Conversion.Val(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourcesMsg.MessageResource.LINE1, 0) + 6), @"^\d*").Value));
                     }
                 }
 

@@ -70,13 +70,13 @@ namespace clientdashboard
                 string lcTransferbfwhere = string.Empty;
                 if (tnClearstocks == 1)
                 {
-                    lcTransferbfwhere = "and (s.TRFDT <=to_date('" + tdPoadate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
+                    lcTransferbfwhere = "and (TR.TRANSFER_DATE <=to_date('" + tdPoadate.ToString("dd/MM/yyy") + "','dd/mm/yyyy')) \n";
                 }
                 string lcFirmfilter = string.Empty;
                 string lcHoFirmfilter = string.Empty;
                 if (!(string.IsNullOrEmpty(tcFirmFilter)))
                 {
-                    lcFirmfilter += "AND FIRMNAME in " + tcFirmFilter.Replace("INN", "IN'") + "' \n";
+                    lcFirmfilter += "AND FIRMNAME in " + tcFirmFilter.Replace("INN", "IN") + " \n";
                     lcHoFirmfilter += "AND FIRM_NAME in " + tcFirmFilter.Replace("INN", "IN") + " \n";
                 }
                 else
@@ -129,6 +129,9 @@ namespace clientdashboard
                                         }
                                     }
                                 }
+                                lcsubbranchfilter = lcsubbranchfilter.TrimEnd('\n', ')', ',') + "\n)\n";
+                                lcsubbranchfilterho = lcsubbranchfilterho.TrimEnd('\n', ')', ',') + "\n)\n";
+                                lcsubbranchwhere = lcsubbranchwhere.TrimEnd('\n', ')', ',') + "\n)\n";
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
@@ -180,6 +183,7 @@ namespace clientdashboard
                                             }
                                         }
                                     }
+                                    lcsubbranchwherehq = lcsubbranchwherehq.TrimEnd('\n', ')', ',') + "\n)\n";
                                 }
                             }
                             else
@@ -253,13 +257,13 @@ namespace clientdashboard
                 string lcFirmparamfilter4 = string.Empty;
                 if (!(string.IsNullOrEmpty(tcFirmFilter)))
                 {
-                    lcFirmparamfilter1 += "AND CM.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN'") + "' \n";
+                    lcFirmparamfilter1 += "AND CM.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN") + " \n";
                     lcFirmparamfilter1 += "AND CM.PARAM_FLAG ='" + lcqtybalvalflag + "' \n";
-                    lcFirmparamfilter2 += "AND BR.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN") + "' \n";
+                    lcFirmparamfilter2 += "AND BR.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN") + " \n";
                     lcFirmparamfilter2 += "AND BR.PARAM_FLAG ='" + lcqtybalvalflag + "' \n";
-                    lcFirmparamfilter3 += "AND LM.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN") + "' \n";
+                    lcFirmparamfilter3 += "AND LM.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN") + " \n";
                     lcFirmparamfilter3 += "AND LM.PARAM_FLAG ='" + lcqtybalvalflag + "' \n";
-                    lcFirmparamfilter4 += "AND PH.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN'") + "' \n";
+                    lcFirmparamfilter4 += "AND PH.FIRM_ID IN " + tcFirmFilter.Replace("INN", "IN") + " \n";
                     lcFirmparamfilter4 += "AND PH.PARAM_FLAG ='" + lcqtybalvalflag + "' \n";
                 }
                 else
@@ -865,7 +869,7 @@ namespace clientdashboard
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -67,12 +67,14 @@ namespace clientdashboard
 												break;
 											}
 										}
+										else
+											lcBranchfilter = lcBranchfilter + ")";
 									}
 
 									if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1)
 									{
 										i = 0;
-										lcFirmfilter += "AND a.BRANCHCODE IN(";
+										lcFirmfilter += "AND (";
 										for (; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
 										{
 											if (loLdcommon.gnFamilyfilter == 1)
@@ -97,11 +99,11 @@ namespace clientdashboard
 											}
 											else if (loLdcommon.gnTeamleaderfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "(b.teamleader = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcFirmfilter = lcFirmfilter + "b.teamleader = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnIntroducerfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "(b.introducer = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcFirmfilter = lcFirmfilter + "b.introducer = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else
 											{
@@ -112,14 +114,16 @@ namespace clientdashboard
 											{
 												if (loLdcommon.gaSubbranchcode[i + 1].Trim() !="")
 												{
-													lcFirmfilter = lcFirmfilter + ",";
+													lcFirmfilter = lcFirmfilter + " or ";
 												}
 												else
 												{
-													lcFirmfilter = lcFirmfilter + "null)";
+													lcFirmfilter = lcFirmfilter + ")";
 													break;
 												}
 											}
+											else
+												lcFirmfilter = lcFirmfilter + ")";
 										}
 									}
 								}
@@ -148,7 +152,7 @@ namespace clientdashboard
 					}
 					else
 					{
-						lcScanneddatefilter = "  and d.firm_name in (" + loLdcommon.gcFirmnumber + ")";
+						lcScanneddatefilter = "  and d.firm_no in (" + BuildEmailregisterInList(loLdcommon.gcFirmnumber, "firmval", loFilterparams) + ")";
 					}
 
 					lcSelectsql = string.Empty;
@@ -172,12 +176,13 @@ namespace clientdashboard
 						lcSelectsql = lcSelectsql + " ,(case when ( ( select min(sort_order) from user_master a inner join Usergroup_Mapping b on a.autoid=b.fk_user_id" + " inner join Usergroup c on  b.fk_ugid =c.Autoid  inner join UltraMenu_Permission ";
 						lcSelectsql += "d on c.autoid  =d.fk_groupid inner join UltraMenuItem e on d.menucode =e.menucode and d.parentcode =e.parentcode  where";
 						lcSelectsql = lcSelectsql + " a.created_by = " + "'" + loLdcommon.gcUserid + "'";
+
+						lcSelectsql += "))";
+						lcSelectsql += " > sort_order ";
+
+						lcSelectsql += " THEN 'Firm' ELSE CASE WHEN a.firm_no like '%FA%' THEN 'Family' when a.firm_no like '%SA%' then 'SubFamily' when a.firm_no like '%DA%' then 'Dealer' else 'Firm' END END)  as REGISTERED_BY";
 					}
 
-					lcSelectsql += "))";
-					lcSelectsql += " > sort_order ";
-
-					lcSelectsql += " THEN 'Firm' ELSE CASE WHEN firm_no like '%FA%' THEN 'Family' when firm_no like '%SA%' then 'SubFamily' when firm_no like '%DA%' then 'Dealer' else 'Firm' END END)  as REGISTERED_BY";
 					lcSelectsql += " from crmt_clients_reg a left join Ref_imports b  on a.client_import_id = b.autoid left join crmt_clients_master c on a.fk_client_code = c.client_code  left join firm_master d on c.firm_no=d.firm_no left join mailer_dynamic e on a.client_import_id=e.autoid ";
 					lcSelectsql += "left join branchmaster f on a.firm_no=f.firm_no left join familymaster g on a.firm_no=g.firm_no left join subfamilymaster h on a.firm_no=h.firm_no left join dealermaster i on a.firm_no=i.firm_no left join user_master j on j.autoid=a.created_by";
 
@@ -185,7 +190,7 @@ namespace clientdashboard
 					lcSelectsql = lcSelectsql + " " + lcScanneddatefilter + lcFirmfilter + lcBranchfilter;
 					lcSelectsql = lcSelectsql + " " + lcClientfilter + " ";
 					lcSelectsql += " and e.src_file_name in('Postcards.pdf','Quote.pdf','backgrounds.pdf') ";
-					lcSelectsql += " and f.system_code = 'EMAILSTATUS' and f.status<>'CLOSE' and d.status<>'CLOSE' and i.system_code = 'EMAILSTATUS' and i.status<>'CLOSE' and j.status<>'CLOSE' GROUP BY firm_email,firm_name,a.created_date,client_code, client_name,client_email, client_mobileno,branchname,familyname,subfamilyname,dealername,username,a.status,total_value,c.record_created,a.autoid,a.firm_no order by c.record_created desc ";
+					lcSelectsql += " and f.system_code = 'EMAILSTATUS' and f.status<>'CLOSE' and d.status<>'CLOSE' and i.system_code = 'EMAILSTATUS' and i.status<>'CLOSE' and j.status<>'CLOSE' GROUP BY c.firm_mailid,d.firm_name,a.created_date,c.client_code, c.client_name,c.client_email, c.client_mobileno,f.branchname,g.familyname,h.subfamilyname,i.dealername,j.username,a.status,e.total_value,c.record_created,a.autoid,a.firm_no order by c.record_created desc ";
 					var loSelectcommand = new OracleCommand(lcSelectsql, loLdcommon.gcConn);
 					loSelectcommand.BindByName = true;
 					loSelectcommand.Parameters.AddRange(loFilterparams.ToArray());

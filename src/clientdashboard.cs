@@ -122,21 +122,25 @@ namespace clientdashboard
 										}
 										else
 										{
-											lcSqlstrfamily += "BRKERR)";
+											lcSqlstrfamily += "BRKERR) AND ";
 											break;
 										}
+									}
+									else
+									{
+										lcSqlstrfamily += "BRKERR) AND ";
 									}
 								}
 							}
 							else
 							{
 								lcSqlstrfamily = "(HO.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND HO.crby ='" + loLdcommon.gcUserid + "'" + ")";
-								lcSqlstrfamily += "";
+								lcSqlstrfamily += " AND ";
 							}
 						}
 						else
 						{
-							lcSqlstrfamily = "HO.subbrokercode = '" + loLdcommon.gcBranchcode + "',";
+							lcSqlstrfamily = "HO.subbrokercode = '" + loLdcommon.gcBranchcode + "' AND ";
 						}
 					}
 				}
@@ -152,14 +156,14 @@ namespace clientdashboard
 				string lcInClientjoin = loLdcommon.Inputstringsplitter(tcClientfilter, 29);
 				string lcInSql = loLdcommon.Inputstringsplitter(tcClientfilter, 22);
 
-				lcSqlstrturn = "SELECT " + " A.ACCONT1,A.ACCONT2,A.BROKCD,A.ANGLE, client1.sortname1" +
+				lcSqlstrturn = "SELECT " + " A.ACCONT1,A.ACCONT2,A.BROKCD,A.ANGLE, A.sortname1" +
 						  ",sum(A.PCT)  AS PCT, sum(prtscpct)  as prtscpct,sum(fincharges)  as fincharges,sum(Turnover)  as Turnover, sum(normalvalue)  AS normalvalue ," +
 						  " sum(AddnTransVal)  as AddnTransVal,sum(otherCharges)  as otherCharges,sum(sttval)  as sttval,sum(gst)  as gst, sum(cgst) AS cgst, sum(sgst) AS sgst, sum(igst) AS igst, sum(AddnTransCharges) AS AddnTransCharges" +
 						  ", category, sum(TurnPlus) TurnPlus " +
 						  ", sum(consttclient) AS consttclient " +
 						  ", sum(addntransvalclient) as addntransvalclient, sum(normalvalueclient) as normalvalueclient, sum(pctclient) as pctclient, sum(fincharges) as fincharges, sum(OtherChargesclient) as OtherChargesclient, sum(StampDutyclient) as StampDutyclient, sum(stpayclient) as stpayclient, sum(exposure_charges) as exposure_charges,sum(min_brockerage) as min_brockerage,sum (delivery_amt) as delivery_amt " +
 						  ", category " +
-						  ", sum(desptbrok) despt,sum(sebiturn) sebiturn, sum(stmpduty+otherstax) AS stmpduty,sum(dpcharges) as dpcharges,sum(vatbrok) vatbrok FROM(select " +
+						  ", sum(desptbrok) despt,sum(sebiturn) sebiturn, sum(stmpduty) AS stmpduty,sum(dpcharges) as dpcharges,sum(vatbrok) vatbrok FROM(select " +
 						  " gst ,cgst ,sgst ,igst  ,AddnTransCharges ,stpay , Accont1,Accont2 , trdcat AS category  , " +
 						  "Brokcd, " +
 						  "'' ANGLE, sortname1,'bank turn' as hint,clicode,sum(amount) as Turnover,sum(amount) as normalvalue,sum(TransCharges) as AddnTransVal,sum(MiscCharges) as otherCharges, sum(MiscCharges) as sttval, sum(MiscCharges) AS  normalvalueclient, sum(MiscCharges) AS  pctclient, sum(MiscCharges) AS  fincharges ,sum(MiscCharges) AS  StampDutyclient ,sum(MiscCharges) AS  OtherChargesclient ,sum(MiscCharges) AS  consttclient ,sum(MiscCharges) AS  addntransvalclient ,sum(MiscCharges) AS  stpayclient, sum(MiscCharges) AS desptbrok, sum(MiscCharges) AS sebiturn,sum(MiscCharges) as TurnPlus ,sum(MiscCharges) as PCT,sum(MiscCharges) as  sttval , sum(MiscCharges) AS  stmpduty  ,sum(MiscCharges) AS  dpcharges ,sum(MiscCharges) AS  vatbrok ,sum(MiscCharges) AS  prtscpct,sum(MiscCharges) AS  exposure_charges,sum(MiscCharges) AS  min_brockerage,sum(MiscCharges) AS  delivery_amt,sum(MiscCharges) AS ACDATA, (select count(distinct productcatg) FROM current_turnover where pr = 'Z') AS prodcatg" +
@@ -170,7 +174,7 @@ namespace clientdashboard
 
 				if (tnEntirebranch == 0)
 				{
-					lcSqlstrturn = lcSqlstrturn + " AND client1.subbroker = '" + tcBranchfilter.Replace("'", "''") + "' AND "; //sub-broker code
+					lcSqlstrturn = lcSqlstrturn + " client1.subbroker = '" + tcBranchfilter.Replace("'", "''") + "' AND "; //sub-broker code
 				}
 
 				lcSqlstrturn = lcSqlstrturn + " " + lcSqlstrProdcod;
@@ -199,21 +203,25 @@ namespace clientdashboard
 									}
 									else
 									{
-										lcSqlstrbranchho += "BRKERR)";
+										lcSqlstrbranchho += "BRKERR) AND ";
 										break;
 									}
+								}
+								else
+								{
+									lcSqlstrbranchho += "BRKERR) AND ";
 								}
 							}
 						}
 						else
 						{
 							lcSqlstrbranchho = "(branch.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND branch.crby ='" + loLdcommon.gcUserid + "'" + ")";
-							lcSqlstrbranchho += "";
+							lcSqlstrbranchho += " AND ";
 						}
 					}
 					else
 					{
-						lcSqlstrbranchho = "branch.subbrokercode = '" + loLdcommon.gcBranchcode + "',";
+						lcSqlstrbranchho = "branch.subbrokercode = '" + loLdcommon.gcBranchcode + "' AND ";
 					}
 				}
 
@@ -222,8 +230,8 @@ namespace clientdashboard
 					lcSqlstrProdcod = "sett_mst.ins_cd IN ('" + tcProductfilter.Replace("'", "''") + "') AND ";
 				}
 
-				lcSqlstrturn = lcSqlstrturn + "  UNION ALL   " + "SELECT" + " Accont1,Accont2,Clicat category,Brokcd BROKCD, ''  AS ANGLE,sortname1,'dispatch code' hint,clicode,0 Turnover,0 normalvalue,0 AddnTransVal,0 otherCharges," +
-							" 0 as sttval,0 AS  normalvalueclient,  0 AS  pctclient,0 AS  fincharges ,0 AS  StampDutyclient ,0 AS  OtherChargesclient ,0 AS  consttclient ,0 AS  addntransvalclient ,0 AS  stpayclient,0 AS desptbrok, 0 AS sebiturn , 0 AS TurnPlus,0 AS  PCT  ,0 AS PCT,0 as sttval , 0 AS  stmpduty  ,0 AS  dpcharges ,0 AS  vatbrok ,0 AS  prtscpct,0 AS  exposure_charges  ,0 AS  min_brockerage,0 AS  delivery_amt,0 AS ACDATA,0 AS prodcatg,0 as gst,0 as cgst,0 as sgst,0 as igst,0 AddnTransCharges,0 as stpay FROM client2, client1 WHERE nsdl_clicd IS NOT NULL AND trim(clicd) = trim(clicode) AND TRIM(clicd) = TRIM(clicode) and ";
+				lcSqlstrturn = lcSqlstrturn + "  UNION ALL   " + "SELECT" + " 0 as gst,0 as cgst,0 as sgst,0 as igst,0 AddnTransCharges,0 as stpay, Accont1,Accont2,Clicat category,Brokcd BROKCD, ''  AS ANGLE,sortname1,'dispatch code' hint,clicode,0 Turnover,0 normalvalue,0 AddnTransVal,0 otherCharges," +
+							" 0 as sttval,0 AS  normalvalueclient,  0 AS  pctclient,0 AS  fincharges ,0 AS  StampDutyclient ,0 AS  OtherChargesclient ,0 AS  consttclient ,0 AS  addntransvalclient ,0 AS  stpayclient,0 AS desptbrok, 0 AS sebiturn , 0 AS TurnPlus,0 AS  PCT  ,0 as sttval , 0 AS  stmpduty  ,0 AS  dpcharges ,0 AS  vatbrok ,0 AS  prtscpct,0 AS  exposure_charges  ,0 AS  min_brockerage,0 AS  delivery_amt,0 AS ACDATA,0 AS prodcatg FROM client2, client1 WHERE nsdl_clicd IS NOT NULL AND trim(clicd) = trim(clicode) AND TRIM(clicd) = TRIM(clicode) and ";
 
 				lcSqlstrturn = lcSqlstrturn + lcSqlstrdate + lcSqlstrexchnage + tcMainstring + tcSubstring;
 				lcSqlstrturn = lcSqlstrturn + lcSqlstrbooktype + lcSqlstrsettlement + lcSqlstrfirm + lcSqlstrbranchho;
@@ -260,21 +268,25 @@ namespace clientdashboard
 										}
 										else
 										{
-											lcSqlstrclientbranch += "BRKERR)";
+											lcSqlstrclientbranch += "BRKERR) AND ";
 											break;
 										}
+									}
+									else
+									{
+										lcSqlstrclientbranch += "BRKERR) AND ";
 									}
 								}
 							}
 							else
 							{
 								lcSqlstrclientbranch = "(HO.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND HO.crby='" + loLdcommon.gcUserid + "'" + ")";
-								lcSqlstrclientbranch += "";
+								lcSqlstrclientbranch += " AND ";
 							}
 						}
 						else
 						{
-							lcSqlstrclientbranch = "client3.subbroker = '" + loLdcommon.gcBranchcode + "',";
+							lcSqlstrclientbranch = "client3.subbroker = '" + loLdcommon.gcBranchcode + "' AND ";
 						}
 					}
 				}
@@ -284,7 +296,7 @@ namespace clientdashboard
 					lcSqlstrProdcod = "sett_mst.ins_cd IN ('" + tcProductfilter.Replace("'", "''") + "') AND ";
 				}
 
-				lcSqlstrturn = lcSqlstrturn + " UNION ALL " + "SELECT gst,cgst,sgst,igst,AddnTransCharges,stpay, Accont1,Accont2,Category , '' AS Brokcd, '' AS ANGLE " + ",max(sortname1) as sortname1,'client1 turn' hint,max(clicode) as clicode, sum(Turnover) Turnover, sum(normalvalue) normalvalue " + ", sum(AddnTransVal)  as AddnTransVal,sum(otherCharges)  as otherCharges " + ", sum(consttclient) AS consttclient " + ", sum(addntransvalclient) as addntransvalclient, sum(normalvalueclient) as normalvalueclient, sum(pctclient) as pctclient, sum(fincharges) as fincharges, sum(OtherChargesclient) as OtherChargesclient, sum(StampDutyclient) as StampDutyclient, sum(stpayclient) as stpayclient, sum(exposure_charges) as exposure_charges,sum(min_brockerage) as min_brockerage,sum (delivery_amt) as delivery_amt" + ", sum(desptbrok) AS desptbrok , sum(sebiturn) AS sebiturn,sum(turnplus) AS turnplus, SUM (PCT) AS pct,SUM (sttval) AS sttval ,SUM(stmpduty+otherstax) AS stmpduty,SUM (dpcharges) AS dpcharges,SUM (VATBROK) AS VATBROK,sum(prtscpct) AS prtscpct,sum(exposure_charges) AS exposure_charges,sum(min_brockerage) AS min_brockerage,SUM (delivery_amt) AS delivery_amt" + ",max(prodcatg) + max(prodcatg_dep) AS prodcatg  FROM(select " +
+				lcSqlstrturn = lcSqlstrturn + " UNION ALL " + "SELECT gst,cgst,sgst,igst,AddnTransCharges,stpay, Accont1,Accont2,Category , '' AS Brokcd, '' AS ANGLE " + ",max(sortname1) as sortname1,'client1 turn' hint,max(clicode) as clicode, sum(Turnover) Turnover, sum(normalvalue) normalvalue " + ", sum(AddnTransVal)  as AddnTransVal,sum(otherCharges)  as otherCharges " + ", sum(consttclient) AS consttclient " + ", sum(addntransvalclient) as addntransvalclient, sum(normalvalueclient) as normalvalueclient, sum(pctclient) as pctclient, sum(fincharges) as fincharges, sum(OtherChargesclient) as OtherChargesclient, sum(StampDutyclient) as StampDutyclient, sum(stpayclient) as stpayclient, sum(exposure_charges) as exposure_charges,sum(min_brockerage) as min_brockerage,sum (delivery_amt) as delivery_amt" + ", sum(desptbrok) AS desptbrok , sum(sebiturn) AS sebiturn,sum(turnplus) AS turnplus, SUM (PCT) AS pct,SUM (sttval) AS sttval ,SUM(stmpduty) AS stmpduty,SUM (dpcharges) AS dpcharges,SUM (VATBROK) AS VATBROK,sum(prtscpct) AS prtscpct,sum(exposure_charges) AS exposure_charges,sum(min_brockerage) AS min_brockerage,SUM (delivery_amt) AS delivery_amt" + ",max(prodcatg) + max(prodcatg_dep) AS prodcatg  FROM(select " +
 						 " gst ,cgst ,sgst ,igst  ,AddnTransCharges ,stpay , Accont1,Accont2, client1.trdcat AS category  , " + " bank_mst_dum.Brokcd, " + "'' ANGLE, sortname1,'client1 turn' hint,client1.clicode,sum(amount) as Turnover,sum(amount) as normalvalue,sum(TransCharges) as AddnTransVal,sum(MiscCharges) as otherCharges, sum(MiscCharges) as sttval, sum(MiscCharges) AS  normalvalueclient, sum(MiscCharges) AS  pctclient, sum(MiscCharges) AS  fincharges ,sum(MiscCharges) AS  StampDutyclient ,sum(MiscCharges) AS  OtherChargesclient ,sum(MiscCharges) AS  consttclient ,sum(MiscCharges) AS  addntransvalclient ,sum(MiscCharges) AS  stpayclient, sum(MiscCharges) AS desptbrok, sum(MiscCharges) AS sebiturn,sum(MiscCharges) as TurnPlus ,sum(MiscCharges) as PCT,sum(MiscCharges) as  sttval , sum(MiscCharges) AS  stmpduty  ,sum(MiscCharges) AS  dpcharges ,sum(MiscCharges) AS  vatbrok ,sum(MiscCharges) AS  prtscpct,sum(MiscCharges) AS  exposure_charges,sum(MiscCharges) AS  min_brockerage,sum(MiscCharges) AS  delivery_amt,sum(MiscCharges) AS ACDATA, (select count(distinct productcatg) FROM current_turnover where pr = 'Z') AS prodcatg, 0 as prodcatg_dep" +
 						 " FROM bank_voucher bank_mst_dum,client1 WHERE ";
 
@@ -301,7 +313,7 @@ namespace clientdashboard
 				lcSqlstrturn = lcSqlstrturn + " group by " +
 							" accont1,accont2,client1.trdcat ," + "bank_mst_dum.Brokcd, " + " sortname1 ,client1.clicode, gst ,cgst ,sgst ,igst   ,AddnTransCharges ,stpay";
 
-				lcSqlstrturn = lcSqlstrturn + " ) GROUP BY" + " gst, cgst, sgst, Accont1,Accont2  ";
+				lcSqlstrturn = lcSqlstrturn + " ) GROUP BY" + " gst, cgst, sgst, igst, AddnTransCharges, stpay, Accont1,Accont2, Category  ";
 
 				//call function for include other income in calculation
 				if (tnIncludeotherincome == 1)
@@ -333,16 +345,20 @@ namespace clientdashboard
 											}
 											else
 											{
-												lcSqlstrclientbranch += "BRKERR)";
+												lcSqlstrclientbranch += "BRKERR) AND ";
 												break;
 											}
+										}
+										else
+										{
+											lcSqlstrclientbranch += "BRKERR) AND ";
 										}
 									}
 								}
 								else
 								{
 									lcSqlstrclientbranch = "(branch.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND branch.crby='" + loLdcommon.gcUserid + "'" + ")";
-									lcSqlstrclientbranch += "";
+									lcSqlstrclientbranch += " AND ";
 								}
 
 								if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -394,16 +410,20 @@ namespace clientdashboard
 											}
 											else
 											{
-												lcSqlstrbranch += "BRKERR)";
+												lcSqlstrbranch += "BRKERR) AND ";
 												break;
 											}
+										}
+										else
+										{
+											lcSqlstrbranch += "BRKERR) AND ";
 										}
 									}
 								}
 							}
 							else
 							{
-								lcSqlstrclientbranch = "branch.subbrokercode = '" + loLdcommon.gcBranchcode + "',";
+								lcSqlstrclientbranch = "branch.subbrokercode = '" + loLdcommon.gcBranchcode + "' AND ";
 							}
 						}
 					}
@@ -437,15 +457,17 @@ namespace clientdashboard
 						lcSqlstrturn = lcSqlstrturn + "client1.subbroker = '" + tcBranchfilter.Replace("'", "''") + "' AND "; //sub-broker code
 					}
 
-					lcSqlstrturn = lcSqlstrturn + " GROUP BY gst ,cgst ,sgst ,igst   ,AddnTransCharges ,stpay,'', trcode, remarks  ";
+					lcSqlstrturn = lcSqlstrturn + " 1=1 GROUP BY gst ,cgst ,sgst ,igst   ,AddnTransCharges ,stpay,'', trcode, remarks  ";
 				}
+
+				lcSqlstrturn = lcSqlstrturn + " ) A GROUP BY A.ACCONT1,A.ACCONT2,A.BROKCD,A.ANGLE,A.sortname1,category";
 
 				//to sum up all the rest columns
 				lcSqlstrturn = "SELECT ACCONT1,ACCONT2,BROKCD,ANGLE,sortname1, sum(PCT) as PCT,PRTSCPCT,FINCHARGES,Turnover,NORMALVALUE, sum(AddnTransVal) as AddnTransVal," +
 					" sum(otherCharges) as otherCharges,sttval,sum(gst) gst, sum(cgst)  AS cgst, sum(sgst)  AS sgst, sum(igst)  AS igst, sum(AddnTransCharges) AS AddnTransCharges" +
 					",category, sum(TurnPlus) TurnPlus , sum(consttclient) AS consttclient " +
 					", sum(addntransvalclient) as addntransvalclient, sum(normalvalueclient) as normalvalueclient, sum(pctclient) as pctclient, sum(fincharges) as fincharges, sum(OtherChargesclient) as OtherChargesclient, sum(StampDutyclient) as StampDutyclient, sum(stpayclient) as stpayclient, sum(exposure_charges) as exposure_charges,sum(min_brockerage) as min_brockerage,sum( delivery_amt) as delivery_amt" +
-					",category,sum(desptbrok) as  despt, sum(sebiturn)  AS  sebiturn , sum(stmpduty+otherstax) AS stmpduty,sum(dpcharges) AS dpcharges,sum(VATBROK) AS VATBROK" +
+					",category,sum(desptbrok) as  despt, sum(sebiturn)  AS  sebiturn , sum(stmpduty) AS stmpduty,sum(dpcharges) AS dpcharges,sum(VATBROK) AS VATBROK" +
 					",max(prodcatg) prodcatg FROM (" + lcSqlstrturn + ")";
 
 				lcSqlstrturn = lcSqlstrturn + " GROUP BY ACCONT1,ACCONT2,BROKCD,ANGLE,sortname1,PRTSCPCT,FINCHARGES,Turnover,NORMALVALUE,sttval,category " +
@@ -480,7 +502,7 @@ namespace clientdashboard
 			}
 			finally
 			{
-				loLdcommon.moDataadapter.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				loLdcommon.moDataadapter = null;
 
 				loLdcommon.gcConn.Dispose();

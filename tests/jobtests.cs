@@ -5,8 +5,9 @@ using Xunit;
 
 namespace clientdashboard.Tests
 {
-	// Each job called as a dashboard page calls it, on a connection that is never opened:
-	// the job returns null with its own message and disposes and clears the connection and adapter.
+	// Each job called as a dashboard page calls it, on a connection that is never opened and with no
+	// adapter, as an earlier job leaves it: the job returns null with its own message and disposes and
+	// clears the connection and adapter.
 	public class jobtests
 	{
 		private static readonly DateTime ldStart = new DateTime(2026, 4, 1);

@@ -13,8 +13,7 @@ namespace Ldcommon
 	public class ldclasslibrary
 	{
 		public OracleConnection gcConn;
-		// Starts as an adapter, since some jobs dispose it with no null check on their early returns.
-		public OracleDataAdapter moDataadapter = new OracleDataAdapter();
+		public OracleDataAdapter moDataadapter;
 
 		public string gcErrormessage;
 		public string gcFirmnumber;
