@@ -122,16 +122,13 @@ namespace clientdashboard
                                         }
                                         else
                                         {
-                                            lcsubbranchfilter += "\n)\n";
-                                            lcsubbranchfilterho += "\n)\n";
-                                            lcsubbranchwhere += "\n)\n";
                                             break;
                                         }
                                     }
                                 }
-                                lcsubbranchfilter = lcsubbranchfilter.TrimEnd('\n', ')', ',') + "\n)\n";
-                                lcsubbranchfilterho = lcsubbranchfilterho.TrimEnd('\n', ')', ',') + "\n)\n";
-                                lcsubbranchwhere = lcsubbranchwhere.TrimEnd('\n', ')', ',') + "\n)\n";
+                                lcsubbranchfilter = lcsubbranchfilter.TrimEnd('\n', ',') + "\n)\n";
+                                lcsubbranchfilterho = lcsubbranchfilterho.TrimEnd('\n', ',') + "\n)\n";
+                                lcsubbranchwhere = lcsubbranchwhere.TrimEnd('\n', ',') + "\n)\n";
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
@@ -178,12 +175,11 @@ namespace clientdashboard
                                             }
                                             else
                                             {
-                                                lcsubbranchwherehq += "\n)\n";
                                                 break;
                                             }
                                         }
                                     }
-                                    lcsubbranchwherehq = lcsubbranchwherehq.TrimEnd('\n', ')', ',') + "\n)\n";
+                                    lcsubbranchwherehq = lcsubbranchwherehq.TrimEnd('\n', ',') + "\n)\n";
                                 }
                             }
                             else
