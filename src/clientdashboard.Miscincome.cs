@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using System.Timers;
-using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
 
 namespace clientdashboard

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using BLL;
-using Microsoft.VisualBasic;
-using System.Data.OleDb;
 using Oracle.ManagedDataAccess.Client;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
-using System.Data.SqlClient;
 using BLL;
 using Ldcommon;
 

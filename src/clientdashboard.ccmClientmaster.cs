@@ -11,7 +11,6 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 
-using BLL;
 using Ldcommon;
 
 namespace clientdashboard {

@@ -1,5 +1,4 @@
 namespace clientdashboard {
-    using Microsoft.VisualBasic;
 
     public partial class clientdashboard  : BLL.BllDisposable {
 

@@ -1,7 +1,6 @@
 using BLL;
 using System;
 using System.Data;
-using System.Linq;
 
 namespace clientdashboard
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Text.RegularExpressions;
-using System.Security.Cryptography;
 using System.Collections.Generic;
 using Oracle.ManagedDataAccess.Client;
 

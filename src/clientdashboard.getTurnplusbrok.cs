@@ -1,11 +1,5 @@
 using System;
 using System.Data;
-using Microsoft.VisualBasic;
-using static Microsoft.VisualBasic.Conversion;
-using static Microsoft.VisualBasic.Strings;
-using static Microsoft.VisualBasic.Interaction;
-using static Microsoft.VisualBasic.CompilerServices.Operators;
-using Microsoft.VisualBasic.CompilerServices;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
 
