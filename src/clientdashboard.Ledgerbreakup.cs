@@ -56,18 +56,18 @@ namespace clientdashboard
                     {
                         if(loLdcommon.gnSubho == 1)
                         {
-                            int lcnt = 1;
+                            int lnI = 1;
                             if(loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcCondition = lcCondition + " and apptran.BRANCH_CD in (";
-                                for(lcnt = 0;lcnt <= loLdcommon.gaSubbranchho.Length-1; lcnt++)
+                                for(lnI = 0;lnI <= loLdcommon.gaSubbranchho.Length-1; lnI++)
                                 {
-                                    lcCondition = lcCondition + ":subbranch" + lcnt;
-                                    loBindvalues["subbranch" + lcnt] = loLdcommon.gaSubbranchho[lcnt];
+                                    lcCondition = lcCondition + ":subbranch" + lnI;
+                                    loBindvalues["subbranch" + lnI] = loLdcommon.gaSubbranchho[lnI];
                                             
-                                    if(lcnt + 1 <= loLdcommon.gaSubbranchho.Length-1)
+                                    if(lnI + 1 <= loLdcommon.gaSubbranchho.Length-1)
                                     {
-                                        if(loLdcommon.gaSubbranchho[lcnt+1].Trim() != string.Empty)
+                                        if(loLdcommon.gaSubbranchho[lnI+1].Trim() != string.Empty)
                                         {lcCondition = lcCondition + ",";}
                                         else
                                         {lcCondition = lcCondition + ")";break;}
@@ -200,11 +200,11 @@ namespace clientdashboard
                 loLdcommon.moDataadapter.SelectCommand.Dispose();
                 loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = CreateAdapter(lcSelectSql, loLdcommon, loBindvalues);
-                DataTable loDatatable1 = new DataTable();
+                DataTable loHoldingtable = new DataTable();
                                
-                loLdcommon.moDataadapter.Fill(loDatatable1);
-                loDatatable1.TableName = "Holdingdetails";
-                loDataset.Tables.Add(loDatatable1);
+                loLdcommon.moDataadapter.Fill(loHoldingtable);
+                loHoldingtable.TableName = "Holdingdetails";
+                loDataset.Tables.Add(loHoldingtable);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

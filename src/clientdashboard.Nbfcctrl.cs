@@ -821,10 +821,10 @@ namespace clientdashboard
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add("Clientcode", tcClientcode);
 
-                System.Data.DataTable loDt2 = new System.Data.DataTable();
-                loLdcommon.moDataadapter.Fill(loDt2);
-                loDt2.TableName = ".";
-                loLdcommon.gcErrormessage = "Execution completed Succesfully, Return Rows - " + loDt2.Rows.Count.ToString();
+                System.Data.DataTable loResulttable = new System.Data.DataTable();
+                loLdcommon.moDataadapter.Fill(loResulttable);
+                loResulttable.TableName = ".";
+                loLdcommon.gcErrormessage = "Execution completed Succesfully, Return Rows - " + loResulttable.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
@@ -834,26 +834,26 @@ namespace clientdashboard
                 loDatatable = null;
                 lcSqlstatement = null;
 
-                return loDt2;
+                return loResulttable;
 
 
 
             }
             catch (Exception lo_Err)
             {
-                string lcStackTrace = string.Empty;
+                string lcLineno = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(lo_Err.StackTrace, ":line"))
                 {
 
                     if (System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, ":line").Index > 0)
                     {
-                        lcStackTrace = Convert.ToString(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(":line", 0) + 6));
+                        lcLineno = Convert.ToString(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(":line", 0) + 6));
 
                     }
 
 
                 }
-                loLdcommon.gcErrormessage = "Error in Execution: " + lo_Err.Message + Environment.NewLine + "Stack Trace: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Method Error Line No" + lcStackTrace;
+                loLdcommon.gcErrormessage = "Error in Execution: " + lo_Err.Message + Environment.NewLine + "Stack Trace: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Method Error Line No" + lcLineno;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, lo_Err.StackTrace, loLdcommon.gcErrormessage, string.Empty, string.Empty, lcSqlstatement);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

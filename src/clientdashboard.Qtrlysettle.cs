@@ -143,7 +143,7 @@ namespace clientdashboard
                 }
 
                 List<OracleParameter> laClientparams = new List<OracleParameter>();
-                string lcClientlist = BuildEmailregisterInList(tcClientfilter, "clientval", laClientparams);
+                string lcClientlist = BuildBoundInList(tcClientfilter, "clientval", laClientparams);
 
                 lcSqlstring = string.Empty;
                 lcSqlstring += "SELECT * FROM ";
@@ -200,15 +200,15 @@ namespace clientdashboard
             }
             catch (Exception lo_Err)
             {
-                string lcMsg1 = string.Empty;
+                string lcLineno = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(lo_Err.StackTrace, @":line (\d+)$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        lcMsg1 = System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Groups[1].Value;
+                        lcLineno = System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Groups[1].Value;
                     }
                 }
-                loLdcommon.gcErrormessage = "Module:" + lo_Err.Message + System.Environment.NewLine + "Procedure Name : " + MethodBase.GetCurrentMethod().Name + " at line no " + lcMsg1;
+                loLdcommon.gcErrormessage = "Module:" + lo_Err.Message + System.Environment.NewLine + "Procedure Name : " + MethodBase.GetCurrentMethod().Name + " at line no " + lcLineno;
                 loLdcommon.WriteToErrorLog("T400CNAME", lo_Err.StackTrace.ToString(), loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "240", lcSqlstring);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {

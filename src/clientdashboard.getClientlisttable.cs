@@ -9,8 +9,8 @@ namespace clientdashboard
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon)
         {
             var selectstring = string.Empty;
-            string Tempscbranchfilterandstr, Tempscbranchfilterandstr2;
-            Int32 Tempscbranchfilterandi;
+            string lcBranchfilter, lcLinkfilter;
+            Int32 lnI;
             try
             {
                 if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
@@ -28,45 +28,45 @@ namespace clientdashboard
                     return null;
                 }
 
-                Tempscbranchfilterandstr = "";
-                Tempscbranchfilterandstr2 = "";
-                Tempscbranchfilterandi = 0;
-                Tempscbranchfilterandstr = "";
+                lcBranchfilter = "";
+                lcLinkfilter = "";
+                lnI = 0;
+                lcBranchfilter = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "C")
                 {
                     if (loLdcommon.gcBranchid != "CHO")
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            Tempscbranchfilterandi = 0;
+                            lnI = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                Tempscbranchfilterandstr = " And ( ";
-                                for (Tempscbranchfilterandi = 0; Tempscbranchfilterandi <= loLdcommon.gaSubbranchho.Length - 1; Tempscbranchfilterandi++)
+                                lcBranchfilter = " And ( ";
+                                for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
                                     if (Math.Abs(tnAngleselection) == 1)
                                     {
-                                        Tempscbranchfilterandstr = Tempscbranchfilterandstr + " scBranch1 =" + "'" + loLdcommon.gaSubbranchho[Tempscbranchfilterandi] + "'" + "  ";
+                                        lcBranchfilter = lcBranchfilter + " scBranch1 =" + "'" + loLdcommon.gaSubbranchho[lnI] + "'" + "  ";
                                     }
                                     else
                                     {
-                                        Tempscbranchfilterandstr = Tempscbranchfilterandstr + " Branch1 =" + "'" + loLdcommon.gaSubbranchho[Tempscbranchfilterandi] + "'" + "  ";
+                                        lcBranchfilter = lcBranchfilter + " Branch1 =" + "'" + loLdcommon.gaSubbranchho[lnI] + "'" + "  ";
                                     }
-                                    if ((Tempscbranchfilterandi + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                    if ((lnI + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchho[Tempscbranchfilterandi + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchho[lnI + 1].Trim() != string.Empty)
                                         {
-                                            Tempscbranchfilterandstr = Tempscbranchfilterandstr + " or ";
+                                            lcBranchfilter = lcBranchfilter + " or ";
                                         }
                                         else
                                         {
-                                            Tempscbranchfilterandstr = Tempscbranchfilterandstr + " ) ";
+                                            lcBranchfilter = lcBranchfilter + " ) ";
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        Tempscbranchfilterandstr = Tempscbranchfilterandstr + " ) ";
+                                        lcBranchfilter = lcBranchfilter + " ) ";
                                     }
                                 }
                             }
@@ -74,67 +74,67 @@ namespace clientdashboard
                             {
                                 if (Math.Abs(tnAngleselection) == 1)
                                 {
-                                    Tempscbranchfilterandstr = " And ( scBranch1 in ";
-                                    Tempscbranchfilterandstr = Tempscbranchfilterandstr + " (Select scbranch1 from vBranchLimit where firmnumber = " + loLdcommon.gcFirmnumber + " and userid = " + loLdcommon.gcUserid + ")  ";
-                                    Tempscbranchfilterandstr += " ) ";
+                                    lcBranchfilter = " And ( scBranch1 in ";
+                                    lcBranchfilter = lcBranchfilter + " (Select scbranch1 from vBranchLimit where firmnumber = " + loLdcommon.gcFirmnumber + " and userid = " + loLdcommon.gcUserid + ")  ";
+                                    lcBranchfilter += " ) ";
                                 }
                                 else
                                 {
-                                    Tempscbranchfilterandstr = " And ( Branch1 in ";
-                                    Tempscbranchfilterandstr = Tempscbranchfilterandstr + " (Select Branch1 from vBranchLimit where firmnumber = " + loLdcommon.gcFirmnumber + " and userid = " + loLdcommon.gcUserid + ")  ";
-                                    Tempscbranchfilterandstr += " ) ";
+                                    lcBranchfilter = " And ( Branch1 in ";
+                                    lcBranchfilter = lcBranchfilter + " (Select Branch1 from vBranchLimit where firmnumber = " + loLdcommon.gcFirmnumber + " and userid = " + loLdcommon.gcUserid + ")  ";
+                                    lcBranchfilter += " ) ";
                                 }
 
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                Tempscbranchfilterandi = 0;
-                                Tempscbranchfilterandstr2 += " And ( ";
-                                for (Tempscbranchfilterandi = 0; Tempscbranchfilterandi <= loLdcommon.gaSubbranchcode.Length - 1; Tempscbranchfilterandi++)
+                                lnI = 0;
+                                lcLinkfilter += " And ( ";
+                                for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scWrappedfamilykey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                        lcLinkfilter = lcLinkfilter + " scWrappedfamilykey =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                     }
                                     else
                                     {
                                         if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scSubKey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                            lcLinkfilter = lcLinkfilter + " scSubKey =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                         }
                                         else
                                         {
                                             if (loLdcommon.gnDealerfilter == 1)
                                             {
-                                                Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scDealerKeyenningroup =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                lcLinkfilter = lcLinkfilter + " scDealerKeyenningroup =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                             }
                                             else
                                             {
                                                 if (loLdcommon.gnCurDealerfilter == 1)
                                                 {
-                                                    Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scVarIntroducerkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                    lcLinkfilter = lcLinkfilter + " scVarIntroducerkey =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                                 }
                                                 else
                                                 {
                                                     if (loLdcommon.gnCrossdealerfilter == 1)
                                                     {
-                                                        Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scDealerKeyenningroup =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  OR  scIntroducerkey  =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                        lcLinkfilter = lcLinkfilter + " scDealerKeyenningroup =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  OR  scIntroducerkey  =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                                     }
                                                     else
                                                     {
                                                         if (loLdcommon.gnTeamleaderfilter == 1)
                                                         {
-                                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scTeamleaderkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                            lcLinkfilter = lcLinkfilter + " scTeamleaderkey =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                                         }
                                                         else
                                                         {
                                                             if (loLdcommon.gnIntroducerfilter == 1)
                                                             {
-                                                                Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scIntroducerkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                                lcLinkfilter = lcLinkfilter + " scIntroducerkey =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                                             }
                                                             else
                                                             {
-                                                                Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " scRelationshipkey =" + "'" + loLdcommon.gaSubbranchcode[Tempscbranchfilterandi] + "'" + "  ";
+                                                                lcLinkfilter = lcLinkfilter + " scRelationshipkey =" + "'" + loLdcommon.gaSubbranchcode[lnI] + "'" + "  ";
                                                             }
                                                         }
                                                     }
@@ -142,21 +142,21 @@ namespace clientdashboard
                                             }
                                         }
                                     }
-                                    if ((Tempscbranchfilterandi + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    if ((lnI + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[Tempscbranchfilterandi + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                         {
-                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " or ";
+                                            lcLinkfilter = lcLinkfilter + " or ";
                                         }
                                         else
                                         {
-                                            Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " ) ";
+                                            lcLinkfilter = lcLinkfilter + " ) ";
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        Tempscbranchfilterandstr2 = Tempscbranchfilterandstr2 + " ) ";
+                                        lcLinkfilter = lcLinkfilter + " ) ";
                                     }
                                 }
 
@@ -167,11 +167,11 @@ namespace clientdashboard
                         {
                             if (Math.Abs(tnAngleselection) == 1)
                             {
-                                Tempscbranchfilterandstr = Tempscbranchfilterandstr + " And ( scBranch1 =" + "'" + loLdcommon.gcBranchcode + "'" + " )";
+                                lcBranchfilter = lcBranchfilter + " And ( scBranch1 =" + "'" + loLdcommon.gcBranchcode + "'" + " )";
                             }
                             else
                             {
-                                Tempscbranchfilterandstr = Tempscbranchfilterandstr + " And ( Branch1 =" + "'" + loLdcommon.gcBranchcode + "'" + " )";
+                                lcBranchfilter = lcBranchfilter + " And ( Branch1 =" + "'" + loLdcommon.gcBranchcode + "'" + " )";
                             }
                         }
                     }
@@ -230,7 +230,7 @@ namespace clientdashboard
 
                         selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
                         selectstring += Environment.NewLine;
-                        selectstring = selectstring + tcMainstring + tcSubstring + Tempscbranchfilterandstr + Tempscbranchfilterandstr2;
+                        selectstring = selectstring + tcMainstring + tcSubstring + lcBranchfilter + lcLinkfilter;
                         selectstring += " Union" + Environment.NewLine;
 
                         selectstring = selectstring + " Select ";
@@ -285,7 +285,7 @@ namespace clientdashboard
 
                         selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
                         selectstring += Environment.NewLine;
-                        selectstring = selectstring + tcMainstring + tcSubstring + Tempscbranchfilterandstr.Replace(" scWrappedfamilykey", " scWrappedfamilykey") + Tempscbranchfilterandstr2;
+                        selectstring = selectstring + tcMainstring + tcSubstring + lcBranchfilter.Replace(" scWrappedfamilykey", " scWrappedfamilykey") + lcLinkfilter;
                         selectstring += Environment.NewLine;
                         if (tcOrdercriteria == "1")
                         {
@@ -354,7 +354,7 @@ namespace clientdashboard
 
                         selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
                         selectstring += Environment.NewLine;
-                        selectstring = selectstring + tcMainstring + tcSubstring + Tempscbranchfilterandstr + Tempscbranchfilterandstr2;
+                        selectstring = selectstring + tcMainstring + tcSubstring + lcBranchfilter + lcLinkfilter;
                         selectstring += Environment.NewLine;
 
                         if (tcOrdercriteria == "1")

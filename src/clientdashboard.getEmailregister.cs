@@ -40,7 +40,7 @@ namespace clientdashboard
 					}
 
 					string lcBranchfilter = "";
-					string lcFirmfilter = "";
+					string lcLinkfilter = "";
 					if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
 					{
 						if (loLdcommon.gcBranchid != "HO")
@@ -74,56 +74,56 @@ namespace clientdashboard
 									if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1)
 									{
 										i = 0;
-										lcFirmfilter += "AND (";
+										lcLinkfilter += "AND (";
 										for (; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
 										{
 											if (loLdcommon.gnFamilyfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.familycode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.familycode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnSubFamilyfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.Subfamilycode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.Subfamilycode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnDealerfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.dealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.dealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnCurDealerfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.currentdealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.currentdealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnCrossdealerfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.dealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'" + " or b.wmsdealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.dealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'" + " or b.wmsdealercode = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnTeamleaderfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.teamleader = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.teamleader = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else if (loLdcommon.gnIntroducerfilter == 1)
 											{
-												lcFirmfilter = lcFirmfilter + "b.introducer = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "b.introducer = " + "'" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 											else
 											{
-												lcFirmfilter = lcFirmfilter + "null" + loLdcommon.gaSubbranchcode[i] + "'";
+												lcLinkfilter = lcLinkfilter + "null" + loLdcommon.gaSubbranchcode[i] + "'";
 											}
 
 											if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
 											{
 												if (loLdcommon.gaSubbranchcode[i + 1].Trim() !="")
 												{
-													lcFirmfilter = lcFirmfilter + " or ";
+													lcLinkfilter = lcLinkfilter + " or ";
 												}
 												else
 												{
-													lcFirmfilter = lcFirmfilter + ")";
+													lcLinkfilter = lcLinkfilter + ")";
 													break;
 												}
 											}
 											else
-												lcFirmfilter = lcFirmfilter + ")";
+												lcLinkfilter = lcLinkfilter + ")";
 										}
 									}
 								}
@@ -143,16 +143,16 @@ namespace clientdashboard
 
 					var loFilterparams = new List<OracleParameter>();
 					string lcClientfilter = string.Empty;
-					lcClientfilter = "  and c.client_name in (" + BuildEmailregisterInList(tcClientfilter, "clientval", loFilterparams) + ")";
+					lcClientfilter = "  and c.client_name in (" + BuildBoundInList(tcClientfilter, "clientval", loFilterparams) + ")";
 
-					string lcScanneddatefilter = string.Empty;
+					string lcFirmfilter = string.Empty;
 					if (!(string.IsNullOrEmpty(tcFirmfilter)))
 					{
-						lcScanneddatefilter = "  and d.firm_name in (" + BuildEmailregisterInList(tcFirmfilter, "firmval", loFilterparams) + ")";
+						lcFirmfilter = "  and d.firm_name in (" + BuildBoundInList(tcFirmfilter, "firmval", loFilterparams) + ")";
 					}
 					else
 					{
-						lcScanneddatefilter = "  and d.firm_no in (" + BuildEmailregisterInList(loLdcommon.gcFirmnumber, "firmval", loFilterparams) + ")";
+						lcFirmfilter = "  and d.firm_no in (" + BuildBoundInList(loLdcommon.gcFirmnumber, "firmval", loFilterparams) + ")";
 					}
 
 					lcSelectsql = string.Empty;
@@ -187,7 +187,7 @@ namespace clientdashboard
 					lcSelectsql += "left join branchmaster f on a.firm_no=f.firm_no left join familymaster g on a.firm_no=g.firm_no left join subfamilymaster h on a.firm_no=h.firm_no left join dealermaster i on a.firm_no=i.firm_no left join user_master j on j.autoid=a.created_by";
 
 					lcSelectsql += " where trunc(a.created_date) between to_date(" + "'" + tdStartdate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') " + "and to_date(" + "'" + tdEnddate.ToString("dd/MM/yyyy") + "','DD/MM/YYYY') ";
-					lcSelectsql = lcSelectsql + " " + lcScanneddatefilter + lcFirmfilter + lcBranchfilter;
+					lcSelectsql = lcSelectsql + " " + lcFirmfilter + lcLinkfilter + lcBranchfilter;
 					lcSelectsql = lcSelectsql + " " + lcClientfilter + " ";
 					lcSelectsql += " and e.src_file_name in('Postcards.pdf','Quote.pdf','backgrounds.pdf') ";
 					lcSelectsql += " and f.system_code = 'EMAILSTATUS' and f.status<>'CLOSE' and d.status<>'CLOSE' and i.system_code = 'EMAILSTATUS' and i.status<>'CLOSE' and j.status<>'CLOSE' GROUP BY c.firm_mailid,d.firm_name,a.created_date,c.client_code, c.client_name,c.client_email, c.client_mobileno,f.branchname,g.familyname,h.subfamilyname,i.dealername,j.username,a.status,e.total_value,c.record_created,a.autoid,a.firm_no order by c.record_created desc ";
@@ -208,16 +208,16 @@ namespace clientdashboard
 			}
 			catch (Exception loDBEXCP)
 			{
-				string ErrorString = string.Empty;
+				string lcLineno = string.Empty;
 				if (System.Text.RegularExpressions.Regex.IsMatch(loDBEXCP.StackTrace, "Line "))
 				{
 					if (System.Text.RegularExpressions.Regex.Match(loDBEXCP.StackTrace, "Line ").Index > 0)
 					{
-						ErrorString = loDBEXCP.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(loDBEXCP.StackTrace, "Line ").Index + 6);
+						lcLineno = loDBEXCP.StackTrace.Substring(System.Text.RegularExpressions.Regex.Match(loDBEXCP.StackTrace, "Line ").Index + 6);
 					}
 				}
 
-				loLdcommon.gcErrormessage = "149 - Error! " + loDBEXCP.Message + Environment.NewLine + "Function Name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " " + ErrorString;
+				loLdcommon.gcErrormessage = "149 - Error! " + loDBEXCP.Message + Environment.NewLine + "Function Name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + " " + lcLineno;
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 					loLdcommon.gcConn.Close();
 				loLdcommon.WriteToErrorLog("Clientdashboard", loDBEXCP.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSelectsql);
@@ -232,7 +232,7 @@ namespace clientdashboard
 			}
 		}
 
-		private static string BuildEmailregisterInList(string tcValues, string tcPrefix, List<OracleParameter> loParams)
+		private static string BuildBoundInList(string tcValues, string tcPrefix, List<OracleParameter> loParams)
 		{
 			var loNames = new List<string>();
 			foreach (string lcItem in tcValues.Split(','))

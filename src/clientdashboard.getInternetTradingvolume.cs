@@ -150,8 +150,8 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 }
                 tcClientcode = tcClientcode.Replace("'", "''");
                 string lcClientcodefilter = loLdcommon.Inputstringsplitter(tcClientcode, 1);
-                string lnClientcodefilteronly = loLdcommon.Inputstringsplitter(tcClientcode, 2);
-                string lcExchangefilter2= loLdcommon.Inputstringsplitter(tcClientcode, 22);
+                string lcClientcodefilteronly = loLdcommon.Inputstringsplitter(tcClientcode, 2);
+                string lcClientcodefilterclient1= loLdcommon.Inputstringsplitter(tcClientcode, 22);
 
                 if (!string.IsNullOrEmpty(tcExchangefilter))
                     tcExchangefilter = tcExchangefilter.Replace("'", "''");
@@ -353,7 +353,7 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 {
                     lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV263381 + tcExchangefilter.Replace(ResourcesMsg.MessageResource.COMMA255, ResourcesMsg.MessageResource.APOSTROPHE3816) + ResourcesMsg.MessageResource.ITV504;
                 }
-                lcSqlstr = lcSqlstr + ResourcesMsg.MestBrowtrade_edit.c12 + lnClientcodefilteronly + ResourcesMsg.MestBrowtrade_edit.c12;
+                lcSqlstr = lcSqlstr + ResourcesMsg.MestBrowtrade_edit.c12 + lcClientcodefilteronly + ResourcesMsg.MestBrowtrade_edit.c12;
                 lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV263448;
                 lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV263481;
                 lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV249124;
@@ -394,7 +394,7 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 {
                     lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV265676 + tcExchangefilter.Replace(ResourcesMsg.MessageResource.COMMA255, ResourcesMsg.MessageResource.ITV22930) + ResourcesMsg.MessageResource.ITV504;
                 }
-                lcSqlstr = lcSqlstr + ResourcesMsg.MestBrowtrade_edit.c12 + lcExchangefilter2 + ResourcesMsg.MestBrowtrade_edit.c12;
+                lcSqlstr = lcSqlstr + ResourcesMsg.MestBrowtrade_edit.c12 + lcClientcodefilterclient1 + ResourcesMsg.MestBrowtrade_edit.c12;
                 lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV8960;
                 lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV265753;
                 lcSqlstr = lcSqlstr + ResourcesMsg.MessageResource.ITV265822;
@@ -453,16 +453,16 @@ namespace clientdashboard  //  Dll nameclientdashboard
             }
             catch (Exception ex)
             {
-                Int32 lnErrorno = 0;
+                Int32 lnLineno = 0;
                 if (Regex.IsMatch(ex.StackTrace, ResourcesMsg.MessageResource.lineno))
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace, ResourcesMsg.MessageResource.lineno).Index) > 0)
                     {
-                        lnErrorno = System.Convert.ToInt32(Conversion.Val(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourcesMsg.MessageResource.LINE1, 0) + 6), @"^\d*").Value));
+                        lnLineno = System.Convert.ToInt32(Conversion.Val(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourcesMsg.MessageResource.LINE1, 0) + 6), @"^\d*").Value));
                     }
                 }
 
-                loLdcommon.gcErrormessage = ResourcesMsg.MestBrowtrade_edit.c11 + ex.Message + Environment.NewLine + ResourcesMsg.MestBrowtrade_edit.c13 + System.Reflection.MethodBase.GetCurrentMethod().Name + ResourcesMsg.MessageResource.LINENUMBER + lnErrorno.ToString();
+                loLdcommon.gcErrormessage = ResourcesMsg.MestBrowtrade_edit.c11 + ex.Message + Environment.NewLine + ResourcesMsg.MestBrowtrade_edit.c13 + System.Reflection.MethodBase.GetCurrentMethod().Name + ResourcesMsg.MessageResource.LINENUMBER + lnLineno.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 else

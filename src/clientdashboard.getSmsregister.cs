@@ -208,8 +208,8 @@ namespace clientdashboard
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);//
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(laParameters.ToArray());
-                DataTable laData = new DataTable();
-                int oresult = loLdcommon.moDataadapter.Fill(laData);
+                DataTable loData = new DataTable();
+                int oresult = loLdcommon.moDataadapter.Fill(loData);
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
@@ -219,9 +219,9 @@ namespace clientdashboard
 
                 
                 lcSqlstatement = null;
-                loLdcommon.gcErrormessage = "RECORDS FOUND: " + laData.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "RECORDS FOUND: " + loData.Rows.Count.ToString();
 
-                return laData;
+                return loData;
             }
             catch (Exception loError)
             {

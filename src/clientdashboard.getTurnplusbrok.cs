@@ -43,7 +43,7 @@ namespace clientdashboard
 					return null;
 				}
 
-				string lcSqlstrexchnage = string.Empty;
+				string lcSqlstrexchange = string.Empty;
 				string lcSqlstrbooktype = string.Empty;
 				string lcSqlstrsettlement = string.Empty;
 				string lcSqlstrdate = string.Empty;
@@ -51,7 +51,7 @@ namespace clientdashboard
 
 				if (!String.IsNullOrWhiteSpace(tcExchangecode))
 				{
-					lcSqlstrexchnage = tnEntireexchange == 0 ? "sett_mst.exch = '" + tcExchangecode.Replace("'", "''") + "' AND " : "";
+					lcSqlstrexchange = tnEntireexchange == 0 ? "sett_mst.exch = '" + tcExchangecode.Replace("'", "''") + "' AND " : "";
 				}
 
 				if (!String.IsNullOrWhiteSpace(tcBooktypecode))
@@ -94,7 +94,7 @@ namespace clientdashboard
 
 				lcSqlstrfirm = tnIgnorefirmnumber == 0 ? "sett_mst.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND " : "sett_mst.firmnumber = '" + tcFirmFilter.Replace("'", "''") + "' AND ";
 
-				string lcSqlstrfamily = "";
+				string lcSqlstrhobranch = "";
 
 				if (loLdcommon.gcBranchid.Substring(0, 1) == "A")
 				{
@@ -104,37 +104,37 @@ namespace clientdashboard
 						{
 							if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
 							{ //for individual client login maximum 75 subbranchcode supported
-								lcSqlstrfamily = "HO.subbrokercode IN (";
+								lcSqlstrhobranch = "HO.subbrokercode IN (";
 								for (int idx = 0; idx <= loLdcommon.gaSubbranchho.Length - 1; idx++)
 								{
-									lcSqlstrfamily = lcSqlstrfamily + "'" + loLdcommon.gaSubbranchho[idx] + "'" + ",";
+									lcSqlstrhobranch = lcSqlstrhobranch + "'" + loLdcommon.gaSubbranchho[idx] + "'" + ",";
 									if (idx + 1 <= loLdcommon.gaSubbranchho.Length - 1)
 									{
 										if (Convert.ToString(loLdcommon.gaSubbranchho[idx + 1]).Trim() != String.Empty)
 										{
-											lcSqlstrfamily += "";
+											lcSqlstrhobranch += "";
 										}
 										else
 										{
-											lcSqlstrfamily += "BRKERR) AND ";
+											lcSqlstrhobranch += "BRKERR) AND ";
 											break;
 										}
 									}
 									else
 									{
-										lcSqlstrfamily += "BRKERR) AND ";
+										lcSqlstrhobranch += "BRKERR) AND ";
 									}
 								}
 							}
 							else
 							{
-								lcSqlstrfamily = "(HO.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND HO.crby ='" + loLdcommon.gcUserid + "'" + ")";
-								lcSqlstrfamily += " AND ";
+								lcSqlstrhobranch = "(HO.firmnumber = '" + loLdcommon.gcFirmnumber + "' AND HO.crby ='" + loLdcommon.gcUserid + "'" + ")";
+								lcSqlstrhobranch += " AND ";
 							}
 						}
 						else
 						{
-							lcSqlstrfamily = "HO.subbrokercode = '" + loLdcommon.gcBranchcode + "' AND ";
+							lcSqlstrhobranch = "HO.subbrokercode = '" + loLdcommon.gcBranchcode + "' AND ";
 						}
 					}
 				}
@@ -163,8 +163,8 @@ namespace clientdashboard
 						  "'' ANGLE, sortname1,'bank turn' as hint,clicode,sum(amount) as Turnover,sum(amount) as normalvalue,sum(TransCharges) as AddnTransVal,sum(MiscCharges) as otherCharges, sum(MiscCharges) as sttval, sum(MiscCharges) AS  normalvalueclient, sum(MiscCharges) AS  pctclient, sum(MiscCharges) AS  fincharges ,sum(MiscCharges) AS  StampDutyclient ,sum(MiscCharges) AS  OtherChargesclient ,sum(MiscCharges) AS  consttclient ,sum(MiscCharges) AS  addntransvalclient ,sum(MiscCharges) AS  stpayclient, sum(MiscCharges) AS desptbrok, sum(MiscCharges) AS sebiturn,sum(MiscCharges) as TurnPlus ,sum(MiscCharges) as PCT,sum(MiscCharges) as  sttval , sum(MiscCharges) AS  stmpduty  ,sum(MiscCharges) AS  dpcharges ,sum(MiscCharges) AS  vatbrok ,sum(MiscCharges) AS  prtscpct,sum(MiscCharges) AS  exposure_charges,sum(MiscCharges) AS  min_brockerage,sum(MiscCharges) AS  delivery_amt,sum(MiscCharges) AS ACDATA, (select count(distinct productcatg) FROM current_turnover where pr = 'Z') AS prodcatg" +
 						 " FROM bank_voucher bank_mst_dum, client1 WHERE ";
 
-				lcSqlstrturn = lcSqlstrturn + " pr = 'Z' AND " + lcSqlstrdate + lcSqlstrexchnage + tcMainstring + tcSubstring;
-				lcSqlstrturn = lcSqlstrturn + lcSqlstrbooktype + lcSqlstrsettlement + lcSqlstrfirm + lcSqlstrfamily;
+				lcSqlstrturn = lcSqlstrturn + " pr = 'Z' AND " + lcSqlstrdate + lcSqlstrexchange + tcMainstring + tcSubstring;
+				lcSqlstrturn = lcSqlstrturn + lcSqlstrbooktype + lcSqlstrsettlement + lcSqlstrfirm + lcSqlstrhobranch;
 
 				if (tnEntirebranch == 0)
 				{
@@ -227,7 +227,7 @@ namespace clientdashboard
 				lcSqlstrturn = lcSqlstrturn + "  UNION ALL   " + "SELECT" + " 0 as gst,0 as cgst,0 as sgst,0 as igst,0 AddnTransCharges,0 as stpay, Accont1,Accont2,Clicat category,Brokcd BROKCD, ''  AS ANGLE,sortname1,'dispatch code' hint,clicode,0 Turnover,0 normalvalue,0 AddnTransVal,0 otherCharges," +
 							" 0 as sttval,0 AS  normalvalueclient,  0 AS  pctclient,0 AS  fincharges ,0 AS  StampDutyclient ,0 AS  OtherChargesclient ,0 AS  consttclient ,0 AS  addntransvalclient ,0 AS  stpayclient,0 AS desptbrok, 0 AS sebiturn , 0 AS TurnPlus,0 AS  PCT  ,0 as sttval , 0 AS  stmpduty  ,0 AS  dpcharges ,0 AS  vatbrok ,0 AS  prtscpct,0 AS  exposure_charges  ,0 AS  min_brockerage,0 AS  delivery_amt,0 AS ACDATA,0 AS prodcatg FROM client2, client1 WHERE nsdl_clicd IS NOT NULL AND trim(clicd) = trim(clicode) AND TRIM(clicd) = TRIM(clicode) and ";
 
-				lcSqlstrturn = lcSqlstrturn + lcSqlstrdate + lcSqlstrexchnage + tcMainstring + tcSubstring;
+				lcSqlstrturn = lcSqlstrturn + lcSqlstrdate + lcSqlstrexchange + tcMainstring + tcSubstring;
 				lcSqlstrturn = lcSqlstrturn + lcSqlstrbooktype + lcSqlstrsettlement + lcSqlstrfirm + lcSqlstrbranchho;
 				lcSqlstrturn = lcSqlstrturn + " " + lcSqlstrProdcod;
 
@@ -294,7 +294,7 @@ namespace clientdashboard
 						 " gst ,cgst ,sgst ,igst  ,AddnTransCharges ,stpay , Accont1,Accont2, client1.trdcat AS category  , " + " bank_mst_dum.Brokcd, " + "'' ANGLE, sortname1,'client1 turn' hint,client1.clicode,sum(amount) as Turnover,sum(amount) as normalvalue,sum(TransCharges) as AddnTransVal,sum(MiscCharges) as otherCharges, sum(MiscCharges) as sttval, sum(MiscCharges) AS  normalvalueclient, sum(MiscCharges) AS  pctclient, sum(MiscCharges) AS  fincharges ,sum(MiscCharges) AS  StampDutyclient ,sum(MiscCharges) AS  OtherChargesclient ,sum(MiscCharges) AS  consttclient ,sum(MiscCharges) AS  addntransvalclient ,sum(MiscCharges) AS  stpayclient, sum(MiscCharges) AS desptbrok, sum(MiscCharges) AS sebiturn,sum(MiscCharges) as TurnPlus ,sum(MiscCharges) as PCT,sum(MiscCharges) as  sttval , sum(MiscCharges) AS  stmpduty  ,sum(MiscCharges) AS  dpcharges ,sum(MiscCharges) AS  vatbrok ,sum(MiscCharges) AS  prtscpct,sum(MiscCharges) AS  exposure_charges,sum(MiscCharges) AS  min_brockerage,sum(MiscCharges) AS  delivery_amt,sum(MiscCharges) AS ACDATA, (select count(distinct productcatg) FROM current_turnover where pr = 'Z') AS prodcatg, 0 as prodcatg_dep" +
 						 " FROM bank_voucher bank_mst_dum,client1 WHERE ";
 
-				lcSqlstrturn = lcSqlstrturn + " pr = 'Z' AND " + lcSqlstrdate + lcSqlstrexchnage + lcSqlstrbooktype + lcSqlstrsettlement;
+				lcSqlstrturn = lcSqlstrturn + " pr = 'Z' AND " + lcSqlstrdate + lcSqlstrexchange + lcSqlstrbooktype + lcSqlstrsettlement;
 				lcSqlstrturn = lcSqlstrturn + lcSqlstrfirm + tcMainstring + tcSubstring + lcSqlstrclientbranch + lcSqlstrProdcod;
 
 				if (tnEntirebranch == 0)
@@ -442,7 +442,7 @@ namespace clientdashboard
 					lcSqlstrturn = lcSqlstrturn + " sett_mst.sales_dt BETWEEN '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 					lcSqlstrturn = lcSqlstrturn + " AND '" + tdEnddate.ToString("dd-MMM-yyyy") + "' AND ";
 					lcSqlstrturn = lcSqlstrturn + " " + lcInClientjoin;
-					lcSqlstrturn = lcSqlstrturn + lcSqlstrexchnage + lcSqlstrfirm;
+					lcSqlstrturn = lcSqlstrturn + lcSqlstrexchange + lcSqlstrfirm;
 					lcSqlstrturn = lcSqlstrturn + tcMainstring + tcSubstring + lcSqlstrclientbranch + lcSqlstrProdcod;
 					lcSqlstrturn = lcSqlstrturn + " " + lcSqlstrbranch;
 
@@ -476,17 +476,17 @@ namespace clientdashboard
 			}
 			catch (Exception mderr)
 			{
-				int ideline = 0;
+				int lnLineno = 0;
 
 				if (Regex.IsMatch(mderr.StackTrace, ".cs:line"))
 				{
 					if (Regex.Match(mderr.StackTrace, ".cs:line").Index > 0)
 					{
-						ideline = Convert.ToInt32(Regex.Match(mderr.StackTrace, @"cs:line (\d+)").Groups[1].Value);
+						lnLineno = Convert.ToInt32(Regex.Match(mderr.StackTrace, @"cs:line (\d+)").Groups[1].Value);
 					}
 				}
 
-				loLdcommon.gcErrormessage = "Error at: " + mderr.Message.ToString() + Environment.NewLine + "Util: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No: " + ideline.ToString();
+				loLdcommon.gcErrormessage = "Error at: " + mderr.Message.ToString() + Environment.NewLine + "Util: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No: " + lnLineno.ToString();
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
