@@ -24,9 +24,9 @@ namespace clientdashboard
                     return null;
                 }
 
-                if(System.Environment.Is64BitOperatingSystem)
+                if(Environment.Is64BitOperatingSystem)
                 {
-                    if(!System.Environment.Is64BitProcess)
+                    if(!Environment.Is64BitProcess)
                     {
                         loLdcommon.gcErrormessage = "msug23Mfku1s8ni3ef/yxcfh87aQbnmjgu8ughjKJHdfg==";
                         if(loLdcommon.gcConn.State == ConnectionState.Open)
@@ -56,7 +56,7 @@ namespace clientdashboard
                     {
                         if(loLdcommon.gnSubho == 1)
                         {
-                            int lnI = 1;
+                            int lnI;
                             if(loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcCondition = lcCondition + " and apptran.BRANCH_CD in (";

@@ -30,9 +30,9 @@ namespace clientdashboard
                                 //IMPORTANT check machine specification (based on OS and user windows login)
                                 //Only Agents with 64 bit OS and log on with 64bit window login are allowed to run anything in internet filer
                                 //If its ticked as 32 bit, process will not be stop as 32 bit users did not come in picture in this module
-                                if (Environment.Is64BitOperatingSystem == true)
+                                if (Environment.Is64BitOperatingSystem)
                                 {
-                                        if (Environment.Is64BitProcess == false)
+                                        if (!Environment.Is64BitProcess)
                                         {
                                                 loLdcommon.gcErrormessage = "Please change your THICK CLIENT from 32-bit to 64-bit..." + "IF YOU CONTINUE TO SEE THIS WARNING MESSAGE, PLEASE CONTACT YOUR NETWORK/INTERNET ADMINISTRATOR.";
                                                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -45,7 +45,7 @@ namespace clientdashboard
                                 }
 
                                 //IF REPORT FILTERS ARE EMPTY RETURN WARNING MESSAGE
-                                if (string.IsNullOrEmpty(tcClientfilter) == true)
+                                if (string.IsNullOrEmpty(tcClientfilter))
                                 {
                                         loLdcommon.gcErrormessage = "PLEASE SELECT CLIENT CODE...";
                                         if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -80,14 +80,14 @@ namespace clientdashboard
                                                 //Check if subbranch HO flag = 1, unless will this report be empty!! dekat table cmr1player n6 column nsubho
                                                 if (loLdcommon.gnSubho == 1)
                                                 {
-                                                        int ln = 1;
+                                                        int ln;
 
                                                         //IMPORTANT: Check number of characters that can hold in array is not 75 (255=10)x(2=11)-4(noted).(With the assumption of 10 sub branches per user with 2 characters each) 
                                                         //gais = Display Subbranch cols
 
                                                         //IMPORTANT RESTRICT MORE THAN 75 SUBBRANCHES
                                                         //IF SUBHO CONIDTION IS NOT MORE THAN 75 AND USER IS NOT IMPLEMENTING INDIVIDUAL LOGIN CONCEPT
-                                                        if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
+                                                        if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                                                         {
                                                                 lcSubFilter = " AND (";
 
@@ -114,7 +114,6 @@ namespace clientdashboard
                                                                                 }
                                                                                 else
                                                                                 {
-                                                                                        lcSubFilter += "";
                                                                                         break;
                                                                                 }
                                                                         }
@@ -138,7 +137,6 @@ namespace clientdashboard
                                                                 loLdcommon.gnCrossdealerfilter == 1
                                                                 )
                                                                 {
-                                                                        ln = 0;
                                                                         //AND SF,STL,DL,or IL CODE IN
 
                                                                         lcRebateFilter += " AND (";
@@ -199,8 +197,7 @@ namespace clientdashboard
                                                                                         }
                                                                                         else
                                                                                         {
-                                                                                                lcRebateFilter += "";
-                                                                                                break ;
+                                                                                                break;
                                                                                         }
                                                                                 }
                                                                         }
@@ -238,7 +235,7 @@ namespace clientdashboard
 
                                 //IF IS NOT CLIENT WISE FILTER ADD NEW FLAG FILTERING METHOD
                                 //USING FIRMNO USER CAN SELECT MORE THAN ONE FIRM TO SEE ... 
-                                if (string.IsNullOrEmpty(tcFirmFilter) == false)
+                                if (!string.IsNullOrEmpty(tcFirmFilter))
                                 {
                                         lcFirmNoFilter = lcFirmNoFilter + " AND (rc.FIRMNO in " + BuildFirmNoList(tcFirmFilter, loParameters) + ")";
                                 }
@@ -337,11 +334,11 @@ namespace clientdashboard
                                 //Handling the exception that has caught
                                 //If Classname method or overriden method is found in stack trace, get the substring that begins 6 charcaters after
                                 string lcOverridenmethod = string.Empty;
-                                if (Regex.IsMatch(loEx.StackTrace, @"(auto[a-z0-9]{1,20})(g__)[A-Za-z0-9_$]{1,40}(\|[0-9]{1,20}_[0-9]{0,20})") == true)
+                                if (Regex.IsMatch(loEx.StackTrace, @"(auto[a-z0-9]{1,20})(g__)[A-Za-z0-9_$]{1,40}(\|[0-9]{1,20}_[0-9]{0,20})"))
                                 {
                                         if (Regex.Match(loEx.StackTrace, @"(auto[a-z0-9]{1,20})(g__)[A-Za-z0-9_$]{1,40}(\|[0-9]{1,20}_[0-9]{0,20})").Index > 0)
                                         {
-                                                lcOverridenmethod = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("to", 0) + 6));
+                                                lcOverridenmethod = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("to", 0) + 6);
                                         }
                                 }
 

@@ -96,13 +96,12 @@ namespace clientdashboard
 
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int lni = 1;
+                            int lni;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcsubbranchfilter = "  AND CM.SUBBROKER IN (\n";
                                 lcsubbranchfilterho = "  AND BR.BRANCH_CD IN (\n";
                                 lcsubbranchwhere = "  AND BR.FIRM_ID IN (\n";
-                                lni = 0;
                                 for (lni = 0; lni <= loLdcommon.gaSubbranchho.Length - 1; lni++)
                                 {
                                     lcsubbranchfilter += "'" + loLdcommon.gaSubbranchho[lni] + "',";
@@ -130,10 +129,7 @@ namespace clientdashboard
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
-                                    lni = 0;
-
                                     lcsubbranchwherehq += "  AND RM.SUB_BROKER IN (\n";
-                                    lni = 0;
                                     for (lni = 0; lni <= loLdcommon.gaSubbranchcode.Length - 1; lni++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -232,7 +228,7 @@ namespace clientdashboard
                 lcSqlstatement += " and param_name ='FINANCIAL_PARAMETERS'";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
-                int lni2 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loDatatable.Rows.Count == 0)
                 {
@@ -380,7 +376,7 @@ namespace clientdashboard
                         lcSqlstatement += ") \n";
                     }
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(TM.EFFECT_FROM) <= TO_DATE('" + tdFinancedate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
-                    lcSqlstatement = lcSqlstatement + "AND PC.CALENDAR_YEAR = " + loLdcommon.gnFinancialyear.ToString() + string.Empty;
+                    lcSqlstatement = lcSqlstatement + "AND PC.CALENDAR_YEAR = " + loLdcommon.gnFinancialyear.ToString();
                     lcSqlstatement = lcSqlstatement + lcsubbranchfilter + lcsubbranchwhere + lcsubbranchwherehq;
                     lcSqlstatement += " \nAND TRUNC(NVL(TM.EFFECT_TO,TO_DATE('01/01/2300','DD/MM/YYYY'))) > SYSDATE \n";
                     lcSqlstatement = lcSqlstatement + "AND CM.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter1;
@@ -418,7 +414,7 @@ namespace clientdashboard
                     lcSqlstatement += "LEFT JOIN NBFCADMIN.POA_CLIENTS PC \n";
                     lcSqlstatement += "ON PC.PARTY_CODE = CM.PARTY_CODE \n";
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(PC.EFFECT_DATE) <= TO_DATE('" + tdPoadate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
-                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + string.Empty + lcsubbranchwherehq + "AND LM.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter3;
+                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + lcsubbranchwherehq + "AND LM.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter3;
                     lcSqlstatement += "WHERE 1=1 \n";
                     lcSqlstatement += ") LB ON LB.PARTY_CODE = Q.PARTY_CODE \n";
                     lcSqlstatement += "LEFT JOIN \n";
@@ -452,7 +448,7 @@ namespace clientdashboard
                     lcSqlstatement += "LEFT JOIN NBFCADMIN.POA_CLIENTS PC \n";
                     lcSqlstatement += "ON PC.PARTY_CODE = CM.PARTY_CODE \n";
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(PC.PLEDGE_DATE) <= TO_DATE('" + tdPoadate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
-                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + string.Empty + lcsubbranchwherehq + "AND PH.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter4;
+                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + lcsubbranchwherehq + "AND PH.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter4;
                     lcSqlstatement += "WHERE 1=1 \n";
                     lcSqlstatement += ") PL \n";
                     lcSqlstatement += "ON PL.PARTY_CODE = Q.PARTY_CODE \n";
@@ -542,7 +538,7 @@ namespace clientdashboard
                     lcSqlstatement += "GROUP BY PARTY_CODE \n";
                     lcSqlstatement += ") TR \n";
                     lcSqlstatement += "ON TR.PARTY_CODE = LS.PARTY_CODE \n";
-                    lcSqlstatement = lcSqlstatement + "WHERE 1=1 " + lcTransferbfwhere + string.Empty;
+                    lcSqlstatement = lcSqlstatement + "WHERE 1=1 " + lcTransferbfwhere;
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(LS.ENTRY_DATE) <= TO_DATE('" + tdMarketdate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
                     lcSqlstatement += ") STK \n";
                     lcSqlstatement += "ON STK.PARTY_CODE = LS.PARTY_CODE \n";
@@ -552,7 +548,7 @@ namespace clientdashboard
                     lcSqlstatement += "LEFT JOIN NBFCADMIN.POA_CLIENTS PC \n";
                     lcSqlstatement += "ON PC.PARTY_CODE = CM.PARTY_CODE \n";
                     lcSqlstatement = lcSqlstatement + "AND CM.PARTY_CODE = :Clientcode \n";
-                    lcSqlstatement = lcSqlstatement + lcsubbranchfilterho + lcsubbranchwhere + lcsubbranchwherehq + string.Empty + lcFirmparamfilter2;
+                    lcSqlstatement = lcSqlstatement + lcsubbranchfilterho + lcsubbranchwhere + lcsubbranchwherehq + lcFirmparamfilter2;
                     lcSqlstatement += ") Z \n";
                     lcSqlstatement += "SELECT Z.*, \n";
                     lcSqlstatement += "NVL(PARTY1_DBOB,0) PARTY1_DBOB, \n";
@@ -639,7 +635,7 @@ namespace clientdashboard
                     lcSqlstatement += "LEFT JOIN NBFCADMIN.POA_CLIENTS PC \n";
                     lcSqlstatement += "ON PC.PARTY_CODE = CM.PARTY_CODE \n";
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(PC.EFFECT_DATE) <= TO_DATE('" + tdPoadate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
-                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + string.Empty + lcsubbranchwherehq + "AND LM.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter3;
+                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + lcsubbranchwherehq + "AND LM.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter3;
                     lcSqlstatement += "WHERE 1=1 \n";
                     lcSqlstatement += ") LB \n";
                     lcSqlstatement += "ON LB.PARTY_CODE = BAL.PARTY_CODE \n";
@@ -680,7 +676,7 @@ namespace clientdashboard
                     lcSqlstatement += "LEFT JOIN NBFCADMIN.POA_CLIENTS PC \n";
                     lcSqlstatement += "ON PC.PARTY_CODE = CM.PARTY_CODE \n";
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(PC.PLEDGE_DATE) <= TO_DATE('" + tdPoadate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
-                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + string.Empty + lcsubbranchwherehq + "AND PH.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter4;
+                    lcSqlstatement = lcSqlstatement + lcsubbranchwhere + lcsubbranchwherehq + "AND PH.PARTY_CODE = :Clientcode \n" + lcFirmparamfilter4;
                     lcSqlstatement += "WHERE 1=1 \n";
                     lcSqlstatement += ") PL \n";
                     lcSqlstatement += "ON PL.PARTY_CODE = CUR.PARTY_CODE \n";
@@ -768,7 +764,7 @@ namespace clientdashboard
                     lcSqlstatement += "GROUP BY PARTY_CODE \n";
                     lcSqlstatement += "LEFT JOIN \n";
                     lcSqlstatement += "ON TR.PARTY_CODE = LS.PARTY_CODE \n";
-                    lcSqlstatement = lcSqlstatement + "WHERE 1=1 " + lcTransferbfwhere + string.Empty;
+                    lcSqlstatement = lcSqlstatement + "WHERE 1=1 " + lcTransferbfwhere;
                     lcSqlstatement = lcSqlstatement + "AND TRUNC(LS.ENTRY_DATE) <= TO_DATE('" + tdMarketdate.ToString("dd/MM/yyy") + "','dd/mm/yyyy') \n";
                     lcSqlstatement += ") STK \n";
                     lcSqlstatement += "ON STK.PARTY_CODE = LS.PARTY_CODE \n";
@@ -778,7 +774,7 @@ namespace clientdashboard
                     lcSqlstatement += "LEFT JOIN NBFCADMIN.POA_CLIENTS PC \n";
                     lcSqlstatement += "ON PC.PARTY_CODE = CM.PARTY_CODE \n";
                     lcSqlstatement = lcSqlstatement + "AND CM.PARTY_CODE = :Clientcode \n";
-                    lcSqlstatement = lcSqlstatement + lcsubbranchfilterho + lcsubbranchwhere + lcsubbranchwherehq + string.Empty + lcFirmparamfilter2;
+                    lcSqlstatement = lcSqlstatement + lcsubbranchfilterho + lcsubbranchwhere + lcsubbranchwherehq + lcFirmparamfilter2;
                     lcSqlstatement += ") Z \n";
                     lcSqlstatement += "SELECT Z.*, \n";
                     lcSqlstatement += "NVL(PARTY1_DBOB,0) OB_DEBIT, \n";
@@ -847,7 +843,7 @@ namespace clientdashboard
 
                     if (System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, ":line").Index > 0)
                     {
-                        lcLineno = Convert.ToString(lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(":line", 0) + 6));
+                        lcLineno = lo_Err.StackTrace.Substring(lo_Err.StackTrace.IndexOf(":line", 0) + 6);
 
                     }
 

@@ -18,7 +18,7 @@ namespace clientdashboard
             {
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = ("CONNECTION CLOSED.");
+                    loLdcommon.gcErrormessage = "CONNECTION CLOSED.";
                     return null;
                 }
 
@@ -26,7 +26,7 @@ namespace clientdashboard
                 {
                     if (!Environment.Is64BitProcess)
                     {
-                        loLdcommon.gcErrormessage = ("32-BIT MACHINE CANNOT Process on 64-BIT OS!");
+                        loLdcommon.gcErrormessage = "32-BIT MACHINE CANNOT Process on 64-BIT OS!";
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -47,13 +47,13 @@ namespace clientdashboard
                 string lcSubbranchho = "";
                 string lcSubbranchcode = "";
 
-                if (loLdcommon.gcBranchid.ToString().Substring(0, 1) == "H")
+                if (loLdcommon.gcBranchid.Substring(0, 1) == "H")
                 {
-                    if (loLdcommon.gcBranchid.ToString() != "HO")
+                    if (loLdcommon.gcBranchid != "HO")
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int lnI = 1;
+                            int lnI;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcSubbranchho = "IN (";
@@ -77,7 +77,6 @@ namespace clientdashboard
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnI = 0;
                                     lcSubbranchcode = lcSubbranchcode + "IN (";
                                     for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                     {
@@ -151,16 +150,16 @@ namespace clientdashboard
                 lcSqlstring += "TO_CHAR(p.ACCOUNTINGDATE, 'DD/MM/YYYY') REVDATE,'O/S MATURITY' FEE,P.TAKENCASE PAIDCASE,p.MATURITYCLAIMAMTFC FCACEAMT,p.MATURITYCLAIMAMT ACEAMT,";
                 lcSqlstring += "to_date(sysdate ,'DD/MM/YYYY') - to_date((p.ACCOUNTINGDATE) ,'DD/MM/YYYY') PENDINGDAY,DECODE(p.TAKENCASE,'DISCHARGE','DISCHARGED','UNDER PROCESS') STATUS,0 PENDAMT,0 PENDFC,0 RECEIVED,0 RECEIVEDFC,SYSDATE ";
                 lcSqlstring += "FROM " + loLdcommon.gcFirmnumber + "_BACKEND.MATURITY P,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.LMASTER A,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.BRANCHMASTER B,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.INTRODUCER C,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.POLICYTYPE F ";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.LMASTER A,";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.BRANCHMASTER B,";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.INTRODUCER C,";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.POLICYTYPE F ";
                 lcSqlstring += "WHERE ";
                 lcSqlstring += "p.ACCOUNTID = a.ACCOUNTID ";
                 lcSqlstring += "AND p.branch_code = b.branch_code ";
                 lcSqlstring += "AND p.introducercode = c.code (+)";
                 lcSqlstring += "AND a.POLICYTYPEID = f.POLICYTYPEID ";
-                lcSqlstring += "" + " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + lcClientlist + ")";
+                lcSqlstring += " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + lcClientlist + ")";
                 lcSqlstring += "AND P.ACCOUNTINGDATE IS NOT NULL ";
                 lcSqlstring += "AND P.TAKENCASE <> 'NONE' ";
                 lcSqlstring += ")";
@@ -169,16 +168,16 @@ namespace clientdashboard
                 lcSqlstring += "TO_CHAR(p.ACCOUNTINGDATE, 'DD/MM/YYYY') REVDATE,'O/S RPU' FEE,P.TAKENCASE PAIDCASE,p.RPUCLAIMAMTFC FCACEAMT,p.RPUCLAIMAMT ACEAMT,";
                 lcSqlstring += "to_date(sysdate ,'DD/MM/YYYY') - to_date((p.ACCOUNTINGDATE) ,'DD/MM/YYYY') PENDINGDAY,DECODE(p.TAKENCASE,'DISCHARGE','DISCHARGED','UNDER PROCESS') STATUS,0 PENDAMT,0 PENDFC,0 RECEIVED,0 RECEIVEDFC,SYSDATE ";
                 lcSqlstring += "FROM " + loLdcommon.gcFirmnumber + "_BACKEND.RPU P,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.LMASTER A,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.BRANCHMASTER B,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.INTRODUCER C,";
-                lcSqlstring += "" + loLdcommon.gcFirmnumber + "_BACKEND.POLICYTYPE F ";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.LMASTER A,";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.BRANCHMASTER B,";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.INTRODUCER C,";
+                lcSqlstring += loLdcommon.gcFirmnumber + "_BACKEND.POLICYTYPE F ";
                 lcSqlstring += "WHERE ";
                 lcSqlstring += "p.ACCOUNTID = a.ACCOUNTID ";
                 lcSqlstring += "AND p.branch_code = b.branch_code ";
                 lcSqlstring += "AND p.introducercode = c.code (+)";
                 lcSqlstring += "AND a.POLICYTYPEID = f.POLICYTYPEID ";
-                lcSqlstring += "" + " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + lcClientlist + ")";
+                lcSqlstring += " AND nvl(c.branch_code,'-') = b.branch_code(+)" + " AND TRIM(UPPER(a.NAME_OF_THE_BENEFICIARY))  IN (" + lcClientlist + ")";
                 lcSqlstring += "AND P.ACCOUNTINGDATE IS NOT NULL ";
                 lcSqlstring += "AND p.TAKENCASE <> 'NONE' ";
                 lcSqlstring += ")";
@@ -194,7 +193,7 @@ namespace clientdashboard
                     loLdcommon.gcConn.Close();
                 }
 
-                loLdcommon.gcErrormessage = ("success");
+                loLdcommon.gcErrormessage = "success";
                 lcSqlstring = null;
                 return loData;
             }
@@ -208,8 +207,8 @@ namespace clientdashboard
                         lcLineno = System.Text.RegularExpressions.Regex.Match(lo_Err.StackTrace, @":line (\d+)$").Groups[1].Value;
                     }
                 }
-                loLdcommon.gcErrormessage = "Module:" + lo_Err.Message + System.Environment.NewLine + "Procedure Name : " + MethodBase.GetCurrentMethod().Name + " at line no " + lcLineno;
-                loLdcommon.WriteToErrorLog("T400CNAME", lo_Err.StackTrace.ToString(), loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "240", lcSqlstring);
+                loLdcommon.gcErrormessage = "Module:" + lo_Err.Message + Environment.NewLine + "Procedure Name : " + MethodBase.GetCurrentMethod().Name + " at line no " + lcLineno;
+                loLdcommon.WriteToErrorLog("T400CNAME", lo_Err.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "240", lcSqlstring);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();

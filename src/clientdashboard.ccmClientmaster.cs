@@ -220,7 +220,7 @@ lcSqlstatement += "           and accmclientaccess.cpartycode = :tcClientfilter)
 
 				// The adapter is stored on the shared object and replaced for each query, so only
 				// the last one created is still referenced when the finally block disposes it.
-				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+				loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				// ODP.NET binds by position unless BindByName is set, so these parameters are
 				// added in the same order as :tcFirmnumber and :tcClientfilter appear in the SQL;
 				// reordering either side would swap the values.
@@ -228,7 +228,7 @@ lcSqlstatement += "           and accmclientaccess.cpartycode = :tcClientfilter)
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
     			// Fill opens and closes the connection itself only when it starts closed; here the
     			// connection is already open, so it stays open for the following queries.
-    			int lnfill = loLdcommon.moDataadapter.Fill(ldtClientmaster);
+    			loLdcommon.moDataadapter.Fill(ldtClientmaster);
 
 				// Only the master table is checked for rows; the related tables below may
 				// legitimately come back empty and are still added to the result.
@@ -275,7 +275,7 @@ lcSqlstatement += "                                             and accmclientac
 
                 // A new adapter and a fresh pair of parameters are needed for each statement
                 // because the parameters belong to that adapter's SelectCommand.
-                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", loLdcommon.gcFirmnumber));
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
                 // The row count is not checked here; an empty table is returned to the dashboard
@@ -304,7 +304,7 @@ lcSqlstatement += "           from ACCMCLIENTACCESS ";
 lcSqlstatement += "          where accmclientaccess.cfirmcode = :tcFirmnumber ";
 lcSqlstatement += "            and accmclientaccess.cpartycode = :tcClientfilter) ";
 					
-                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", loLdcommon.gcFirmnumber));
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
                 loLdcommon.moDataadapter.Fill(ldtbCcmClientrlroute);
@@ -360,7 +360,7 @@ lcSqlstatement += "          from ACCMCLIENTACCESS ";
 lcSqlstatement += "         where accmclientaccess.cfirmcode = :tcFirmnumber ";
 lcSqlstatement += "           and accmclientaccess.cpartycode = :tcClientfilter) ";
 
-                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", loLdcommon.gcFirmnumber));
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
                 loLdcommon.moDataadapter.Fill(ldtbXTCoreCoRate);
@@ -383,7 +383,7 @@ lcSqlstatement += "           from ACCMCLIENTACCESS ";
 lcSqlstatement += "          where accmclientaccess.cfirmcode = :tcFirmnumber ";
 lcSqlstatement += "            and accmclientaccess.cpartycode = :tcClientfilter) ";
 					
-                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", loLdcommon.gcFirmnumber));
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
                 loLdcommon.moDataadapter.Fill(ldtbCcmClientparoute);
@@ -416,7 +416,7 @@ lcSqlstatement += "  From ACCMCLIENTACCESS \r\n";
 lcSqlstatement += "  Where accmclientaccess.cFirmCode = :tcFirmnumber \r\n";
 lcSqlstatement += "    And accmclientaccess.cpartycode = :tcClientfilter) ";
 				
-                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", loLdcommon.gcFirmnumber));
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
                 loLdcommon.moDataadapter.Fill(ldtbXTCoreBAPRate);
@@ -451,7 +451,7 @@ lcSqlstatement += "          from ACCMCLIENTACCESS ";
 lcSqlstatement += "         where accmclientaccess.cfirmcode = :tcFirmnumber ";
 lcSqlstatement += "           and accmclientaccess.cpartycode = :tcClientfilter) ";
                  
-				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+				loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcFirmnumber", loLdcommon.gcFirmnumber));
 				loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("tcClientfilter", tcClientfilter));
                 loLdcommon.moDataadapter.Fill(ldtODARates);

@@ -30,15 +30,12 @@ namespace clientdashboard
 
                 lcBranchfilter = "";
                 lcLinkfilter = "";
-                lnI = 0;
-                lcBranchfilter = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "C")
                 {
                     if (loLdcommon.gcBranchid != "CHO")
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            lnI = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
                                 lcBranchfilter = " And ( ";
@@ -88,7 +85,6 @@ namespace clientdashboard
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lnI = 0;
                                 lcLinkfilter += " And ( ";
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                 {
@@ -285,7 +281,7 @@ namespace clientdashboard
 
                         selectstring = selectstring + " From " + "dbo." + "BccClient" + " (nolock) " + "  Where   scFirmno  = " + loLdcommon.gcFirmnumber + "  ";
                         selectstring += Environment.NewLine;
-                        selectstring = selectstring + tcMainstring + tcSubstring + lcBranchfilter.Replace(" scWrappedfamilykey", " scWrappedfamilykey") + lcLinkfilter;
+                        selectstring = selectstring + tcMainstring + tcSubstring + lcBranchfilter + lcLinkfilter;
                         selectstring += Environment.NewLine;
                         if (tcOrdercriteria == "1")
                         {
@@ -379,7 +375,7 @@ namespace clientdashboard
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(selectstring, loLdcommon.gcConn);
 
                 var loclienttable = new System.Data.DataTable();
-                var count = loLdcommon.moDataadapter.Fill(loclienttable);
+                loLdcommon.moDataadapter.Fill(loclienttable);
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
@@ -399,12 +395,12 @@ namespace clientdashboard
                         linenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Line: ", 0) + 6));
                     }
                 }
-                loLdcommon.gcErrormessage = "E6109 - " + ex.Message + Environment.NewLine + " In Method = " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + linenumber.ToString(); ;
+                loLdcommon.gcErrormessage = "E6109 - " + ex.Message + Environment.NewLine + " In Method = " + System.Reflection.MethodBase.GetCurrentMethod().Name + ":" + linenumber.ToString();
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
-                loLdcommon.WriteToErrorLog("" + System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, selectstring);
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, selectstring);
                 return null;
             }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
 
 namespace clientdashboard
@@ -15,7 +14,7 @@ namespace clientdashboard
 			{
 				if (loLdcommon.gcConn.State != ConnectionState.Open)
 				{
-					loLdcommon.gcErrormessage = Conversion.Int(1) + " - Error! " + "Unable to connect Database!";
+					loLdcommon.gcErrormessage = "1 - Error! Unable to connect Database!";
 					return null;
 				}
 				else
@@ -25,7 +24,7 @@ namespace clientdashboard
 					{
 						if (!Environment.Is64BitProcess)
 						{
-							loLdcommon.gcErrormessage = Conversion.Int(205) + " - Error! Please check the bitness of the Server and IIS app pool." + " Please set enable 32 bit applications to false.";
+							loLdcommon.gcErrormessage = "205 - Error! Please check the bitness of the Server and IIS app pool." + " Please set enable 32 bit applications to false.";
 							if (loLdcommon.gcConn.State == ConnectionState.Open)
 								loLdcommon.gcConn.Close();
 							return null;
@@ -33,7 +32,7 @@ namespace clientdashboard
 					}
 					if (string.IsNullOrEmpty(tcClientfilter))
 					{
-						loLdcommon.gcErrormessage = Conversion.Int(326) + " - Error! " + "Client filter cannot be empty!";
+						loLdcommon.gcErrormessage = "326 - Error! Client filter cannot be empty!";
 						if (loLdcommon.gcConn.State == ConnectionState.Open)
 							loLdcommon.gcConn.Close();
 						return null;
@@ -47,8 +46,8 @@ namespace clientdashboard
 						{
 							if (loLdcommon.gnSubho == 1)
 							{
-								int i = 1;
-								if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
+								int i;
+								if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
 								{
 									lcBranchfilter = "AND a.BRANCHCODE IN(";
 									i = 0;
@@ -71,7 +70,7 @@ namespace clientdashboard
 											lcBranchfilter = lcBranchfilter + ")";
 									}
 
-									if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1)
+									if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
 									{
 										i = 0;
 										lcLinkfilter += "AND (";
@@ -196,7 +195,7 @@ namespace clientdashboard
 					loSelectcommand.Parameters.AddRange(loFilterparams.ToArray());
 					loLdcommon.moDataadapter = new OracleDataAdapter(loSelectcommand);
 					var ldtMyDatatable = new DataTable();
-					int totrecs = loLdcommon.moDataadapter.Fill(ldtMyDatatable);
+					loLdcommon.moDataadapter.Fill(ldtMyDatatable);
 					if (loLdcommon.gcConn.State == ConnectionState.Open)
 						loLdcommon.gcConn.Close();
 

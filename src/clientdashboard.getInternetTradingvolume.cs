@@ -27,19 +27,12 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 //Check For 32 Bit Stations
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    switch (0)
+                    if (!Environment.Is64BitProcess)
                     {
-                        case 0:
-                            if (!Environment.Is64BitProcess)
-                            {
-                                loLdcommon.gcErrormessage = ResourcesMsg.MessageResource.ERROR_32BIT_NSM;
-                                if (loLdcommon.gcConn.State == ConnectionState.Open)
-                                    loLdcommon.gcConn.Close();
-                                else
-                                { }
-                                return null;
-                            }
-                            break;
+                        loLdcommon.gcErrormessage = ResourcesMsg.MessageResource.ERROR_32BIT_NSM;
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
+                            loLdcommon.gcConn.Close();
+                        return null;
                     }
                 }
                 if (string.IsNullOrEmpty(tcClientcode))
@@ -47,8 +40,6 @@ namespace clientdashboard  //  Dll nameclientdashboard
                     loLdcommon.gcErrormessage = ResourcesMsg.MessageResource.NO_CLIENT;
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                         loLdcommon.gcConn.Close();
-                    else
-                    { }
                     return null;
                 }
                 string lcBranchcondition = "";
@@ -63,7 +54,6 @@ namespace clientdashboard  //  Dll nameclientdashboard
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1 )
                             {
                                 lcBranchcondition = ResourcesMsg.MessageResource.HOBRMAST;
-                                lnBranchcodeindex = 0;
                                 for (; lnBranchcodeindex <= (loLdcommon.gaSubbranchho.Length - 1); lnBranchcodeindex++)
                                 {
                                     lcBranchcondition = lcBranchcondition + ResourcesMsg.MessageResource.LP + loLdcommon.gaSubbranchho[lnBranchcodeindex] + ResourcesMsg.MessageResource.CQ;
@@ -82,7 +72,6 @@ namespace clientdashboard  //  Dll nameclientdashboard
                                 }
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
-                                    lnBranchcodeindex = 0;
                                     //added clients mapped to relationship manager
                                     lcFamilyntlbranchcondition = ResourcesMsg.MessageResource.FAMMAST1512;
 
@@ -446,8 +435,6 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 //DATABASE CONNECTION CLOSE
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
-                else
-                { }                
                 lcSqlstr = null;
                 return loDatatable;
             }
@@ -456,7 +443,7 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 Int32 lnLineno = 0;
                 if (Regex.IsMatch(ex.StackTrace, ResourcesMsg.MessageResource.lineno))
                 {
-                    if (Conversion.Val(Regex.Match(ex.StackTrace, ResourcesMsg.MessageResource.lineno).Index) > 0)
+                    if (Regex.Match(ex.StackTrace, ResourcesMsg.MessageResource.lineno).Index > 0)
                     {
                         lnLineno = System.Convert.ToInt32(Conversion.Val(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourcesMsg.MessageResource.LINE1, 0) + 6), @"^\d*").Value));
                     }
@@ -465,8 +452,6 @@ namespace clientdashboard  //  Dll nameclientdashboard
                 loLdcommon.gcErrormessage = ResourcesMsg.MestBrowtrade_edit.c11 + ex.Message + Environment.NewLine + ResourcesMsg.MestBrowtrade_edit.c13 + System.Reflection.MethodBase.GetCurrentMethod().Name + ResourcesMsg.MessageResource.LINENUMBER + lnLineno.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
-                else
-                { }
                 //LASTUPDATE FIRST IN ERROR LOG WRITE...
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSqlstr);
 

@@ -66,12 +66,11 @@ namespace clientdashboard
                     {
                         if (loLdcommon.gnSubho == 1) //must be subbranch ho
                         {
-                            int lnI = 1;
+                            int lnI;
                             if ((loLdcommon.gaSubbranchho.Length <= 75) || (loLdcommon.gnIndividuallogin == 1))
                             {
 
                                 lcBranchhosql = "   and xclient.branch in (";
-                                lnI = 0;
                                 for (lnI = 0; lnI <= loLdcommon.gaSubbranchho.Length - 1; lnI++)
                                 {
                                     lcBranchhosql = lcBranchhosql + " :branchho" + lnI;
@@ -97,9 +96,7 @@ namespace clientdashboard
                                     (loLdcommon.gnIntroducerfilter == 1) || (loLdcommon.gnRelationshipfilter == 1) ||
                                     (loLdcommon.gnCurDealerfilter == 1) || (loLdcommon.gnCrossdealerfilter == 1))
                                 {
-                                    lnI = 0;
                                     lcBranchholinksql += "   and (";
-                                    lnI = 0;
 
                                     for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                     {
@@ -209,7 +206,7 @@ namespace clientdashboard
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(laParameters.ToArray());
                 DataTable loData = new DataTable();
-                int oresult = loLdcommon.moDataadapter.Fill(loData);
+                loLdcommon.moDataadapter.Fill(loData);
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {

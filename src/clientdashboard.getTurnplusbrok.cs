@@ -469,7 +469,7 @@ namespace clientdashboard
 
 				loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstrturn, loLdcommon.gcConn);
 				DataTable returnTable = new DataTable();
-				int idx1 = loLdcommon.moDataadapter.Fill(returnTable);
+				loLdcommon.moDataadapter.Fill(returnTable);
 				loLdcommon.gcErrormessage = "Turnover and Brokerage Details Held for Dashboard: " + returnTable.Rows.Count;
 				lcSqlstrturn = null;
 				return returnTable;
@@ -486,7 +486,7 @@ namespace clientdashboard
 					}
 				}
 
-				loLdcommon.gcErrormessage = "Error at: " + mderr.Message.ToString() + Environment.NewLine + "Util: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No: " + lnLineno.ToString();
+				loLdcommon.gcErrormessage = "Error at: " + mderr.Message + Environment.NewLine + "Util: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No: " + lnLineno.ToString();
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
