@@ -3,21 +3,6 @@ using System.Data;
 using BLL;
 using Oracle.ManagedDataAccess.Client;
 
-/// <summary>
-/// Client dashboard  fetch  Data
-/// </summary>
-
-/// <param name="tnClearbalance"></param>
-/// <param name="tnClearstocks"></param>
-/// <param name="tdPoadate"></param>
-/// <param name="tnAngleselection"></param>
-/// <param name="tnTransfermodeclearance"></param>
-/// <param name="tdFinancedate"></param>
-/// <param name="tdMarketdate"></param>
-/// <param name="tcClientcode"></param>
-/// <param name="loLdcommon"></param>
-/// <returns></returns>
-
 namespace clientdashboard
 {
     //████████████████████████████████████████████████████
@@ -25,6 +10,19 @@ namespace clientdashboard
     //████████████████████████████████████████████████████
     public partial class clientdashboard : BllDisposable
     {
+        /// <summary>
+        /// Client dashboard  fetch  Data
+        /// </summary>
+        /// <param name="tnClearbalance"></param>
+        /// <param name="tnClearstocks"></param>
+        /// <param name="tdPoadate"></param>
+        /// <param name="tnAngleselection"></param>
+        /// <param name="tnTransfermodeclearance"></param>
+        /// <param name="tdFinancedate"></param>
+        /// <param name="tdMarketdate"></param>
+        /// <param name="tcClientcode"></param>
+        /// <param name="loLdcommon"></param>
+        /// <returns></returns>
         public System.Data.DataTable Nbfcctrl(int tnClearbalance, int tnClearstocks, string tcFirmFilter, System.DateTime tdPoadate, int tnAngleselection, System.DateTime tdFinancedate, System.DateTime tdMarketdate, Ldcommon.ldclasslibrary loLdcommon, int tnTransfermodeclearance, string tcClientcode)
         {
             string lcSqlstatement = null;

@@ -16,7 +16,7 @@ using Ldcommon;
 namespace clientdashboard {
 
 	/// <summary>
-	/// Holds the dashboard loading logic; its only member is the method below, which keeps no
+	/// Holds the dashboard loading logic; this part holds the method below, which keeps no
 	/// instance state and takes all its shared state from the ldclasslibrary argument.
 	/// </summary>
 	public partial class clientdashboard : BLL.BllDisposable {

@@ -3,11 +3,7 @@ using System.Data;
 using Microsoft.VisualBasic;
 using System.Text.RegularExpressions;
 
-/// <summary>
-/// Summary description for clientdashboard
-/// </summary>
- 
-namespace clientdashboard  //  Dll nameclientdashboard
+namespace clientdashboard
 {
 	public partial class clientdashboard : BLL.BllDisposable
 	{
